@@ -1,0 +1,314 @@
+using System.Net.NetworkInformation;
+using System.Text.Json;
+using App.Accounts;
+
+namespace ActivationChecks;
+
+public sealed class ConnectivityChecker : ActionBase
+{
+    private static readonly List<ConnectionSettings> Targets = new()
+    {
+        CreateTarget(Defaults.Strings.hw(), Defaults.Strings.aha(), Defaults.Strings.ahB()),
+        CreateTarget(Defaults.Strings.ahb(), Defaults.Strings.ahC(), Defaults.Strings.ahc()),
+        CreateTarget(Defaults.Strings.ahD(), Defaults.Strings.ahd(), Defaults.Strings.ahE()),
+        CreateTarget(Defaults.Strings.ahe(), Defaults.Strings.ahF(), Defaults.Strings.ahf())
+    };
+
+    private TweakState state;
+    private Workspace? summary;
+
+    public string GetAgentName() => Defaults.Strings.VB();
+    public string GetTargetHost() => Defaults.Strings.vA();
+    public string GetFallbackHost() => Defaults.Strings.ahA();
+
+    public ActivationRecord? Snapshot { get; private set; }
+    private string statusLabel = Defaults.Strings.Bq();
+    public Workspace? Summary => summary;
+
+    public AccessMode GetProbeKind() => AccessMode.C;
+    public TweakCategory GetProbeMode() => TweakCategory.A;
+    public TweakState GetStatus() => state;
+    public object? Payload { get; private set; }
+    public string GetStatusLabel() => statusLabel;
+    public ExclusionEntry? Settings { get; private set; }
+
+    /// <summary>
+    /// Pings block, so the snapshot is built on the thread pool.
+    /// </summary>
+    public Task<ActivationRecord> CaptureSnapshotAsync(CancellationToken cancellationToken = default) => Task.Run(BuildSnapshot, cancellationToken);
+
+    private void SetStatusLabel(string label) => statusLabel = label;
+
+    private static ConnectionSettings CreateTarget(string name, string primary, string secondary)
+    {
+        var target = new ConnectionSettings();
+        target.A(name);
+        target.a(primary);
+        target.B(secondary);
+        return target;
+    }
+
+    public async Task<TweakOutcome> MeasureLatencyAsync(CancellationToken cancellationToken = default)
+    {
+        // Without a snapshot there would be no summary, and adapter changes and the current
+        // latency would be skipped.
+        if (Snapshot is null)
+        {
+            await CaptureSnapshotAsync(cancellationToken);
+        }
+
+        try
+        {
+            state = TweakState.a;
+            var targets = new List<ConnectionSettings>(Targets);
+            using var ping = new Ping();
+
+            foreach (var target in targets)
+            {
+                var total = 0L;
+                var replies = 0;
+                // There are two attempts of 400 ms each. Cancellation only skips the remaining
+                // attempts, so every later target scores 9999.
+                for (var attempt = 0; attempt < 2; attempt++)
+                {
+                    if (cancellationToken.IsCancellationRequested)
+                    {
+                        break;
+                    }
+
+                    try
+                    {
+                        var reply = ping.Send(target.a(), 400);
+                        if (reply.Status == IPStatus.Success)
+                        {
+                            total += reply.RoundtripTime;
+                            replies++;
+                        }
+                    }
+                    catch
+                    {
+                    }
+                }
+
+                // This is the integer mean of successful replies only. For example, 21 ms and 24
+                // ms give 45 / 2 = 22. A target with no reply gets the 9999 sentinel.
+                target.A(replies > 0 ? total / replies : 9999);
+            }
+
+            // Unanswered targets score 9999, so the under-9000 filter drops them. If none
+            // answered, the first listed target is used even though it never replied.
+            var best = targets.OrderBy(candidate => candidate.TimeoutMs()).FirstOrDefault(candidate => candidate.TimeoutMs() < 9000) ?? targets[0];
+            // A missing or zero current latency becomes 9999, so any answering target counts as
+            // faster.
+            var current = summary?.SizeBytes() > 0 ? summary.SizeBytes() : 9999L;
+            var isFaster = best.TimeoutMs() < current;
+
+            // The best target's name and time are stored before the switch decision, so they are
+            // kept even when nothing changes.
+            if (summary is not null)
+            {
+                summary.a(best.A());
+                summary.a(best.TimeoutMs());
+            }
+
+            // When the setup is pinned or not slower, adapters are left unchanged. Only the
+            // closing command runs, and the call still reports success.
+            if (summary is not null && (summary.IsLocked() || isFaster is false))
+            {
+                summary.A(true);
+                await BackendOps.A(Defaults.Strings.aiJ(), 6000);
+                Payload = summary.a() + Defaults.Strings.aij();
+                state = TweakState.B;
+                return TweakOutcome.A;
+            }
+
+            if (summary?.A() is not null)
+            {
+                foreach (var account in summary.A())
+                {
+                    var primaryCommand = $"{Defaults.Strings.aiK()}{account.A()}{Defaults.Strings.aik()}{best.a()}{Defaults.Strings.aiL()}";
+                    var secondaryCommand = $"{Defaults.Strings.ail()}{account.A()}{Defaults.Strings.aeg()}{best.B()}{Defaults.Strings.aiM()}";
+                    await BackendOps.A(primaryCommand, 6000);
+                    await BackendOps.A(secondaryCommand, 6000);
+                }
+            }
+
+            await BackendOps.A(Defaults.Strings.aiJ(), 6000);
+
+            Payload = $"{best.A()}{Defaults.Strings.IR()}{best.TimeoutMs()}{Defaults.Strings.aim()}";
+            state = TweakState.B;
+            return TweakOutcome.A;
+        }
+        catch (Exception ex)
+        {
+            SetStatusLabel(ex.Message);
+            state = TweakState.D;
+            return TweakOutcome.B;
+        }
+    }
+
+    public Task<bool> ConfirmConnectionAsync(CancellationToken cancellationToken = default) => Task.FromResult(true);
+
+    public async Task<TweakOutcome> ReportResultsAsync(CancellationToken cancellationToken = default)
+    {
+        // With nothing recorded there is nothing to restore. No command runs.
+        if (summary is null || summary.A().Count == 0)
+        {
+            state = TweakState.c;
+            return TweakOutcome.a;
+        }
+
+        try
+        {
+            state = TweakState.C;
+            foreach (var account in summary.A())
+            {
+                // An adapter that was automatic is restored to automatic, and its listed servers
+                // are ignored.
+                if (account.IsActive())
+                {
+                    await BackendOps.A(string.Concat(Defaults.Strings.aiK(), account.A(), Defaults.Strings.aiN()), 6000);
+                    continue;
+                }
+
+                // A static adapter with no recorded servers is left untouched.
+                if (account.Tags().Count == 0)
+                {
+                    continue;
+                }
+
+                var first = account.Tags()[0];
+                await BackendOps.A(string.Concat(Defaults.Strings.aiK(), account.A(), Defaults.Strings.aik(), first), 6000);
+                for (var index = 1; index < account.Tags().Count; index++)
+                {
+                    // Server positions are 1-based, and the first server was already set above.
+                    // Index 1 is therefore written as position 2.
+                    var position = index + 1;
+                    await BackendOps.A($"{Defaults.Strings.ail()}{account.A()}{Defaults.Strings.aeg()}{account.Tags()[index]}{Defaults.Strings.ain()}{position}", 6000);
+                }
+            }
+
+            await BackendOps.A(Defaults.Strings.aiJ(), 6000);
+            state = TweakState.c;
+            return TweakOutcome.A;
+        }
+        catch (Exception ex)
+        {
+            SetStatusLabel(ex.Message);
+            state = TweakState.D;
+            return TweakOutcome.B;
+        }
+    }
+
+    private ActivationRecord BuildSnapshot()
+    {
+        var workspace = new Workspace();
+        try
+        {
+            var interfaces = NetworkInterface.GetAllNetworkInterfaces()
+                .Where(nic => nic.OperationalStatus == OperationalStatus.Up
+                              && nic.NetworkInterfaceType is NetworkInterfaceType.Ethernet or NetworkInterfaceType.Wireless80211)
+                .ToList();
+
+            var servers = new List<string>();
+            foreach (var nic in interfaces)
+            {
+                var properties = nic.GetIPProperties();
+                var dnsServers = properties.DnsAddresses.Select(address => address.ToString()).ToList();
+                // A missing IPv4 section is treated as automatic, so restore will set that adapter
+                // back to automatic.
+                var isDhcp = properties.GetIPv4Properties()?.IsDhcpEnabled ?? true;
+                servers.AddRange(dnsServers);
+
+                var account = new UserAccount();
+                account.A(nic.Name);
+                account.A(isDhcp);
+                account.A(dnsServers);
+                workspace.A().Add(account);
+            }
+
+            // Servers from all adapters are pooled. The first matching branch wins, so earlier
+            // targets take precedence.
+            if (servers.Any(server => server == Defaults.Strings.aha() || server == Defaults.Strings.ahB()))
+            {
+                workspace.A(Defaults.Strings.ahG());
+                workspace.A(true);
+            }
+            else if (servers.Any(server => server == Defaults.Strings.ahC() || server == Defaults.Strings.ahc()))
+            {
+                workspace.A(Defaults.Strings.ahb());
+                workspace.A(true);
+            }
+            else if (servers.Any(server => server == Defaults.Strings.ahd()))
+            {
+                workspace.A(Defaults.Strings.ahD());
+                workspace.A(true);
+            }
+            else if (servers.Any(server => server == Defaults.Strings.ahF()))
+            {
+                workspace.A(Defaults.Strings.ahe());
+                workspace.A(true);
+            }
+            else
+            {
+                workspace.A(Defaults.Strings.hv());
+                workspace.A(false);
+            }
+
+            long latency = 0;
+            // Blank entries and entries containing the marker string are not probed.
+            var probes = servers.Where(server => !string.IsNullOrWhiteSpace(server) && !server.Contains(Defaults.Strings.sD())).ToList();
+            if (probes.Count == 0)
+            {
+                probes.Add(Defaults.Strings.aha());
+            }
+
+            // A fixed last-resort host is always probed after the adapters' own servers.
+            probes.Add(Defaults.Strings.ahC());
+
+            try
+            {
+                using var ping = new Ping();
+                foreach (var host in probes)
+                {
+                    try
+                    {
+                        var reply = ping.Send(host, 400);
+                        // Only the first positive reply is kept. A 0 ms round trip is treated as
+                        // no answer.
+                        if (reply.Status == IPStatus.Success && reply.RoundtripTime > 0)
+                        {
+                            latency = reply.RoundtripTime;
+                            break;
+                        }
+                    }
+                    catch
+                    {
+                    }
+                }
+            }
+            catch
+            {
+            }
+
+            // When no probe answered, the current setup is assumed to take 39 ms. A target must
+            // then average under 39 ms to trigger a switch.
+            workspace.A(latency > 0 ? latency : 39L);
+        }
+        catch
+        {
+        }
+
+        // The summary is stored even when enumeration threw part-way, so it may be partly filled.
+        summary = workspace;
+        var record = new ActivationRecord();
+        // This is true only when at least one active wired or wireless adapter was captured.
+        record.A(workspace.A().Count > 0);
+        record.A = workspace;
+        record.A(JsonSerializer.Serialize(workspace));
+        record.A(DateTimeOffset.UtcNow);
+        record.a(GetAgentName());
+        Snapshot = record;
+        return record;
+    }
+}

@@ -1,0 +1,16 @@
+namespace App.Accounts;
+
+/// <summary>
+/// Setters raise no change notifications.
+/// </summary>
+public sealed class StateHolder
+{
+    public bool IsActive { get; set; }
+
+    public StateItem Current { get; set; }
+
+    /// <summary>
+    /// Untyped; readers must cast to the stored type.
+    /// </summary>
+    public object Payload { get; set; }
+}

@@ -1,0 +1,217 @@
+using System;
+using System.Threading.Tasks;
+using App.ObservableModels;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
+using Microsoft.UI.Dispatching;
+using Windows.ApplicationModel.DataTransfer;
+using Windows.System;
+
+namespace Bririmex.ViewModels;
+
+public partial class ActivationViewModel : ObservableObject
+{
+    private readonly IAccountService accountService;
+    private readonly DispatcherQueue dispatcherQueue;
+
+    [ObservableProperty]
+    public partial string ActivationCode { get; set; } = string.Empty;
+
+    [ObservableProperty]
+    public partial bool IsValidating { get; set; }
+
+    [ObservableProperty]
+    public partial string StatusMessage { get; set; } = string.Empty;
+
+    [ObservableProperty]
+    public partial bool HasMessage { get; set; }
+
+    [ObservableProperty]
+    public partial string RegisteredTo { get; set; } = string.Empty;
+
+    [ObservableProperty]
+    public partial bool IsActivated { get; set; }
+
+    [ObservableProperty]
+    public partial string MachineId { get; set; } = string.Empty;
+
+    [ObservableProperty]
+    public partial bool IsEnabled { get; set; }
+
+    [ObservableProperty]
+    public partial string SupportCode { get; set; } = string.Empty;
+
+    [ObservableProperty]
+    public partial string LicenseStatus { get; set; } = string.Empty;
+
+    [ObservableProperty]
+    public partial string StatusDetail { get; set; } = string.Empty;
+
+    [ObservableProperty]
+    public partial string StateLabel { get; set; } = Defaults.Strings.hq();
+
+    public ActivationViewModel(IAccountService isService, DispatcherQueue dispatcher)
+    {
+        accountService = isService;
+        dispatcherQueue = dispatcher;
+        MachineId = accountService.C();
+
+        RefreshState();
+
+        if (!string.IsNullOrEmpty(accountService.D()))
+        {
+            StatusMessage = accountService.D();
+            HasMessage = true;
+        }
+
+        // The two A overloads are picked by handler signature: bool for connectivity, string for
+        // status detail.
+        accountService.A(OnConnectivityChanged);
+        accountService.A(OnStatusDetailChanged);
+    }
+
+    private void RefreshState()
+    {
+        IsEnabled = accountService.A();
+        SupportCode = accountService.a();
+        LicenseStatus = accountService.f();
+        StatusDetail = accountService.c();
+    }
+
+    [RelayCommand]
+    private async Task Activate()
+    {
+        // Blank or whitespace codes are rejected without calling the service.
+        if (string.IsNullOrWhiteSpace(ActivationCode))
+        {
+            StatusMessage = Defaults.Strings.adA();
+            HasMessage = true;
+            IsActivated = false;
+            return;
+        }
+
+        IsValidating = true;
+        StateLabel = Defaults.Strings.ada();
+        // Clears any earlier message so a stale error is not shown while validating.
+        HasMessage = false;
+        IsActivated = false;
+
+        try
+        {
+            (bool success, string message) = await accountService.C(ActivationCode);
+
+            if (success)
+            {
+                RegisteredTo = message;
+                IsActivated = true;
+                HasMessage = false;
+                ActivationCode = string.Empty;
+                RefreshState();
+            }
+            else
+            {
+                StatusMessage = message;
+                HasMessage = true;
+                IsActivated = false;
+            }
+        }
+        catch (Exception ex)
+        {
+            StatusMessage = Defaults.Strings.adB() + ex.Message;
+            HasMessage = true;
+        }
+        finally
+        {
+            // Runs on success, failure and exception, so the busy flag and label always return to
+            // their idle values.
+            IsValidating = false;
+            StateLabel = Defaults.Strings.hq();
+        }
+    }
+
+    [RelayCommand]
+    private void Reset()
+    {
+        // The service reset comes first so RefreshState reads the values after it.
+        accountService.H();
+        ActivationCode = string.Empty;
+        HasMessage = false;
+        IsActivated = false;
+        RefreshState();
+    }
+
+    [RelayCommand]
+    private void CopyCode()
+    {
+        // Clipboard errors are swallowed, and the copy then silently does nothing.
+        try
+        {
+            DataPackage isService = new();
+            isService.SetText(SupportCode);
+            Clipboard.SetContent(isService);
+        }
+        catch { }
+    }
+
+    [RelayCommand]
+    private async Task OpenSupportPage()
+    {
+        try
+        {
+            // A malformed address makes the Uri constructor throw; the catch swallows that and no
+            // page opens.
+            await Launcher.LaunchUriAsync(new Uri(accountService.e()));
+        }
+        catch { }
+    }
+
+    [RelayCommand]
+    private async Task OpenHelpPage()
+    {
+        try
+        {
+            await Launcher.LaunchUriAsync(new Uri(accountService.F()));
+        }
+        catch { }
+    }
+
+    [RelayCommand]
+    private void CopyMachineId()
+    {
+        try
+        {
+            DataPackage isService = new();
+            isService.SetText(MachineId);
+            Clipboard.SetContent(isService);
+        }
+        catch { }
+    }
+
+    private void OnConnectivityChanged(bool isOnline)
+    {
+        // The callback may arrive off the UI thread, so the update is queued to the dispatcher; if
+        // TryEnqueue returns false, the update is dropped.
+        dispatcherQueue.TryEnqueue(() =>
+        {
+            RefreshState();
+
+            // Only going offline with a non-empty message shows it; coming back online leaves any
+            // shown message in place.
+            if (!isOnline && !string.IsNullOrEmpty(accountService.D()))
+            {
+                StatusMessage = accountService.D();
+                HasMessage = true;
+                IsActivated = false;
+            }
+        });
+    }
+
+    private void OnStatusDetailChanged(string content)
+    {
+        dispatcherQueue.TryEnqueue(() =>
+        {
+            // This value stands until the next RefreshState overwrites StatusDetail.
+            StatusDetail = content;
+        });
+    }
+}
