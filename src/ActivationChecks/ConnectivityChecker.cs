@@ -25,8 +25,8 @@ public sealed class ConnectivityChecker : ActionBase
     private string statusLabel = Defaults.Strings.Bq();
     public Workspace? Summary => summary;
 
-    public AccessMode GetProbeKind() => AccessMode.C;
-    public TweakCategory GetProbeMode() => TweakCategory.A;
+    public AccessMode GetProbeKind() => AccessMode.Network;
+    public TweakCategory GetProbeMode() => TweakCategory.Network;
     public TweakState GetStatus() => state;
     public object? Payload { get; private set; }
     public string GetStatusLabel() => statusLabel;
@@ -42,9 +42,9 @@ public sealed class ConnectivityChecker : ActionBase
     private static ConnectionSettings CreateTarget(string name, string primary, string secondary)
     {
         var target = new ConnectionSettings();
-        target.A(name);
-        target.a(primary);
-        target.B(secondary);
+        target.Address = name;
+        target.UserName = primary;
+        target.Password = secondary;
         return target;
     }
 
@@ -59,7 +59,7 @@ public sealed class ConnectivityChecker : ActionBase
 
         try
         {
-            state = TweakState.a;
+            state = TweakState.Applying;
             var targets = new List<ConnectionSettings>(Targets);
             using var ping = new Ping();
 
@@ -78,7 +78,7 @@ public sealed class ConnectivityChecker : ActionBase
 
                     try
                     {
-                        var reply = ping.Send(target.a(), 400);
+                        var reply = ping.Send(target.UserName, 400);
                         if (reply.Status == IPStatus.Success)
                         {
                             total += reply.RoundtripTime;
@@ -92,58 +92,58 @@ public sealed class ConnectivityChecker : ActionBase
 
                 // This is the integer mean of successful replies only. For example, 21 ms and 24
                 // ms give 45 / 2 = 22. A target with no reply gets the 9999 sentinel.
-                target.A(replies > 0 ? total / replies : 9999);
+                target.TimeoutMs = replies > 0 ? total / replies : 9999;
             }
 
             // Unanswered targets score 9999, so the under-9000 filter drops them. If none
             // answered, the first listed target is used even though it never replied.
-            var best = targets.OrderBy(candidate => candidate.TimeoutMs()).FirstOrDefault(candidate => candidate.TimeoutMs() < 9000) ?? targets[0];
+            var best = targets.OrderBy(candidate => candidate.TimeoutMs).FirstOrDefault(candidate => candidate.TimeoutMs < 9000) ?? targets[0];
             // A missing or zero current latency becomes 9999, so any answering target counts as
             // faster.
-            var current = summary?.SizeBytes() > 0 ? summary.SizeBytes() : 9999L;
-            var isFaster = best.TimeoutMs() < current;
+            var current = summary?.SizeBytes > 0 ? summary.SizeBytes : 9999L;
+            var isFaster = best.TimeoutMs < current;
 
             // The best target's name and time are stored before the switch decision, so they are
             // kept even when nothing changes.
             if (summary is not null)
             {
-                summary.a(best.A());
-                summary.a(best.TimeoutMs());
+                summary.Description = best.Address;
+                summary.Revision = best.TimeoutMs;
             }
 
             // When the setup is pinned or not slower, adapters are left unchanged. Only the
             // closing command runs, and the call still reports success.
-            if (summary is not null && (summary.IsLocked() || isFaster is false))
+            if (summary is not null && (summary.IsLocked || isFaster is false))
             {
-                summary.A(true);
-                await BackendOps.A(Defaults.Strings.aiJ(), 6000);
-                Payload = summary.a() + Defaults.Strings.aij();
-                state = TweakState.B;
-                return TweakOutcome.A;
+                summary.IsLocked = true;
+                await BackendOps.RunCommandAsync(Defaults.Strings.aiJ(), 6000);
+                Payload = summary.Name + Defaults.Strings.aij();
+                state = TweakState.Applied;
+                return TweakOutcome.Success;
             }
 
-            if (summary?.A() is not null)
+            if (summary?.Accounts is not null)
             {
-                foreach (var account in summary.A())
+                foreach (var account in summary.Accounts)
                 {
-                    var primaryCommand = $"{Defaults.Strings.aiK()}{account.A()}{Defaults.Strings.aik()}{best.a()}{Defaults.Strings.aiL()}";
-                    var secondaryCommand = $"{Defaults.Strings.ail()}{account.A()}{Defaults.Strings.aeg()}{best.B()}{Defaults.Strings.aiM()}";
-                    await BackendOps.A(primaryCommand, 6000);
-                    await BackendOps.A(secondaryCommand, 6000);
+                    var primaryCommand = $"{Defaults.Strings.aiK()}{account.Name}{Defaults.Strings.aik()}{best.UserName}{Defaults.Strings.aiL()}";
+                    var secondaryCommand = $"{Defaults.Strings.ail()}{account.Name}{Defaults.Strings.aeg()}{best.Password}{Defaults.Strings.aiM()}";
+                    await BackendOps.RunCommandAsync(primaryCommand, 6000);
+                    await BackendOps.RunCommandAsync(secondaryCommand, 6000);
                 }
             }
 
-            await BackendOps.A(Defaults.Strings.aiJ(), 6000);
+            await BackendOps.RunCommandAsync(Defaults.Strings.aiJ(), 6000);
 
-            Payload = $"{best.A()}{Defaults.Strings.IR()}{best.TimeoutMs()}{Defaults.Strings.aim()}";
-            state = TweakState.B;
-            return TweakOutcome.A;
+            Payload = $"{best.Address}{Defaults.Strings.IR()}{best.TimeoutMs}{Defaults.Strings.aim()}";
+            state = TweakState.Applied;
+            return TweakOutcome.Success;
         }
         catch (Exception ex)
         {
             SetStatusLabel(ex.Message);
-            state = TweakState.D;
-            return TweakOutcome.B;
+            state = TweakState.Failed;
+            return TweakOutcome.Failed;
         }
     }
 
@@ -152,51 +152,51 @@ public sealed class ConnectivityChecker : ActionBase
     public async Task<TweakOutcome> ReportResultsAsync(CancellationToken cancellationToken = default)
     {
         // With nothing recorded there is nothing to restore. No command runs.
-        if (summary is null || summary.A().Count == 0)
+        if (summary is null || summary.Accounts.Count == 0)
         {
-            state = TweakState.c;
-            return TweakOutcome.a;
+            state = TweakState.NotApplied;
+            return TweakOutcome.NoChange;
         }
 
         try
         {
-            state = TweakState.C;
-            foreach (var account in summary.A())
+            state = TweakState.Reverting;
+            foreach (var account in summary.Accounts)
             {
                 // An adapter that was automatic is restored to automatic, and its listed servers
                 // are ignored.
-                if (account.IsActive())
+                if (account.IsActive)
                 {
-                    await BackendOps.A(string.Concat(Defaults.Strings.aiK(), account.A(), Defaults.Strings.aiN()), 6000);
+                    await BackendOps.RunCommandAsync(string.Concat(Defaults.Strings.aiK(), account.Name, Defaults.Strings.aiN()), 6000);
                     continue;
                 }
 
                 // A static adapter with no recorded servers is left untouched.
-                if (account.Tags().Count == 0)
+                if (account.Tags.Count == 0)
                 {
                     continue;
                 }
 
-                var first = account.Tags()[0];
-                await BackendOps.A(string.Concat(Defaults.Strings.aiK(), account.A(), Defaults.Strings.aik(), first), 6000);
-                for (var index = 1; index < account.Tags().Count; index++)
+                var first = account.Tags[0];
+                await BackendOps.RunCommandAsync(string.Concat(Defaults.Strings.aiK(), account.Name, Defaults.Strings.aik(), first), 6000);
+                for (var index = 1; index < account.Tags.Count; index++)
                 {
                     // Server positions are 1-based, and the first server was already set above.
                     // Index 1 is therefore written as position 2.
                     var position = index + 1;
-                    await BackendOps.A($"{Defaults.Strings.ail()}{account.A()}{Defaults.Strings.aeg()}{account.Tags()[index]}{Defaults.Strings.ain()}{position}", 6000);
+                    await BackendOps.RunCommandAsync($"{Defaults.Strings.ail()}{account.Name}{Defaults.Strings.aeg()}{account.Tags[index]}{Defaults.Strings.ain()}{position}", 6000);
                 }
             }
 
-            await BackendOps.A(Defaults.Strings.aiJ(), 6000);
-            state = TweakState.c;
-            return TweakOutcome.A;
+            await BackendOps.RunCommandAsync(Defaults.Strings.aiJ(), 6000);
+            state = TweakState.NotApplied;
+            return TweakOutcome.Success;
         }
         catch (Exception ex)
         {
             SetStatusLabel(ex.Message);
-            state = TweakState.D;
-            return TweakOutcome.B;
+            state = TweakState.Failed;
+            return TweakOutcome.Failed;
         }
     }
 
@@ -221,38 +221,38 @@ public sealed class ConnectivityChecker : ActionBase
                 servers.AddRange(dnsServers);
 
                 var account = new UserAccount();
-                account.A(nic.Name);
-                account.A(isDhcp);
-                account.A(dnsServers);
-                workspace.A().Add(account);
+                account.Name = nic.Name;
+                account.IsActive = isDhcp;
+                account.Tags = dnsServers;
+                workspace.Accounts.Add(account);
             }
 
             // Servers from all adapters are pooled. The first matching branch wins, so earlier
             // targets take precedence.
             if (servers.Any(server => server == Defaults.Strings.aha() || server == Defaults.Strings.ahB()))
             {
-                workspace.A(Defaults.Strings.ahG());
-                workspace.A(true);
+                workspace.Name = Defaults.Strings.ahG();
+                workspace.IsLocked = true;
             }
             else if (servers.Any(server => server == Defaults.Strings.ahC() || server == Defaults.Strings.ahc()))
             {
-                workspace.A(Defaults.Strings.ahb());
-                workspace.A(true);
+                workspace.Name = Defaults.Strings.ahb();
+                workspace.IsLocked = true;
             }
             else if (servers.Any(server => server == Defaults.Strings.ahd()))
             {
-                workspace.A(Defaults.Strings.ahD());
-                workspace.A(true);
+                workspace.Name = Defaults.Strings.ahD();
+                workspace.IsLocked = true;
             }
             else if (servers.Any(server => server == Defaults.Strings.ahF()))
             {
-                workspace.A(Defaults.Strings.ahe());
-                workspace.A(true);
+                workspace.Name = Defaults.Strings.ahe();
+                workspace.IsLocked = true;
             }
             else
             {
-                workspace.A(Defaults.Strings.hv());
-                workspace.A(false);
+                workspace.Name = Defaults.Strings.hv();
+                workspace.IsLocked = false;
             }
 
             long latency = 0;
@@ -293,7 +293,7 @@ public sealed class ConnectivityChecker : ActionBase
 
             // When no probe answered, the current setup is assumed to take 39 ms. A target must
             // then average under 39 ms to trigger a switch.
-            workspace.A(latency > 0 ? latency : 39L);
+            workspace.SizeBytes = latency > 0 ? latency : 39L;
         }
         catch
         {
@@ -303,11 +303,11 @@ public sealed class ConnectivityChecker : ActionBase
         summary = workspace;
         var record = new ActivationRecord();
         // This is true only when at least one active wired or wireless adapter was captured.
-        record.A(workspace.A().Count > 0);
-        record.A = workspace;
-        record.A(JsonSerializer.Serialize(workspace));
-        record.A(DateTimeOffset.UtcNow);
-        record.a(GetAgentName());
+        record.IsActive = workspace.Accounts.Count > 0;
+        record.Value = workspace;
+        record.Snapshot = JsonSerializer.Serialize(workspace);
+        record.CheckedAt = DateTimeOffset.UtcNow;
+        record.Key = GetAgentName();
         Snapshot = record;
         return record;
     }

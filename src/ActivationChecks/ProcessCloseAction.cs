@@ -394,10 +394,10 @@ public sealed class ProcessCloseAction : ActionBase
 
         var record = new ActivationRecord();
         record.IsActive = snapshot.IsRunning;
-        record.Payload = snapshot;
-        record.Json = JsonSerializer.Serialize(snapshot, (JsonSerializerOptions)null);
-        record.CapturedAt = DateTimeOffset.UtcNow;
-        record.ActionId = GetActionId();
+        record.Value = snapshot;
+        record.Snapshot = JsonSerializer.Serialize(snapshot, (JsonSerializerOptions)null);
+        record.CheckedAt = DateTimeOffset.UtcNow;
+        record.Key = GetActionId();
         Result = record;
         return Result;
     }

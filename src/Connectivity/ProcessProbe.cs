@@ -38,8 +38,8 @@ public sealed class ProcessProbe : ActionBase
         var record = new ActivationRecord();
         record.IsActive = true;
         record.Value = true;
-        record.UpdatedAt = DateTimeOffset.UtcNow;
-        record.Title = GetDisplayName();
+        record.CheckedAt = DateTimeOffset.UtcNow;
+        record.Key = GetDisplayName();
         Result = record;
         return Task.FromResult(record);
     }
@@ -81,7 +81,7 @@ public sealed class ProcessProbe : ActionBase
             // earlier output stays.
             SetOutput(ex.Message);
             _state = TweakState.Failed;
-            return TweakOutcome.Failure;
+            return TweakOutcome.Failed;
         }
     }
 

@@ -37,8 +37,8 @@ public sealed class WirelessProbe : ActionBase
         // The adapter check runs again on every call, so Value can differ from the Tag set by an
         // earlier probe.
         record.Value = HasWirelessInterface();
-        record.UpdatedAt = DateTimeOffset.UtcNow;
-        record.Title = GetDisplayName();
+        record.CheckedAt = DateTimeOffset.UtcNow;
+        record.Key = GetDisplayName();
         Result = record;
         return Task.FromResult(record);
     }

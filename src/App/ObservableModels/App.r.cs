@@ -22,14 +22,14 @@ public sealed partial class ShellPage : Page
     {
         var activation = Bririmex.App.d();
         var localization = Bririmex.App.A();
-        activation.A(isActive =>
+        activation.LicenseChanged += isActive =>
         {
             OnActivationChanged(isActive);
-        });
-        activation.A(text =>
+        };
+        activation.LicenseInfoChanged += text =>
         {
             OnStatusTextChanged(text);
-        });
+        };
         localization.AddLanguageChanged(() =>
         {
             OnLanguageChanged();
@@ -42,7 +42,7 @@ public sealed partial class ShellPage : Page
         ApplyLocalization();
         // Runs after the callbacks are registered, so a change arriving during load is queued
         // behind this initial state.
-        ApplyActivationState(activation.A());
+        ApplyActivationState(activation.IsLicenseValid());
         // Not awaited; CheckForUpdatesAsync swallows its own failures.
         _ = CheckForUpdatesAsync();
     }
@@ -71,7 +71,7 @@ public sealed partial class ShellPage : Page
         // cannot replace the inactive text.
         DispatcherQueue.TryEnqueue(() =>
         {
-            if (Bririmex.App.d().A())
+            if (Bririmex.App.d().IsLicenseValid())
                 StatusText.Text = text;
         });
     }
@@ -100,7 +100,7 @@ public sealed partial class ShellPage : Page
         if (isActive)
         {
             GamingModeItem.IsEnabled = TweaksItem.IsEnabled = SettingsItem.IsEnabled = OtherItem.IsEnabled = true;
-            StatusText.Text = Bririmex.App.d().c();
+            StatusText.Text = Bririmex.App.d().GetTrialKey();
             StatusText.Foreground = (Microsoft.UI.Xaml.Media.Brush)Microsoft.UI.Xaml.Application.Current.Resources[Defaults.Strings.BU()];
             // Only an empty frame is sent to the gaming page, so re-applying the state after a
             // language change keeps the current page.
@@ -132,7 +132,7 @@ public sealed partial class ShellPage : Page
     {
         // Every tag except the activation tag is redirected to the activation page while locked.
         // The page check avoids a second navigation when it is already shown.
-        if (!Bririmex.App.d().A() && tag != Defaults.Strings.Bv())
+        if (!Bririmex.App.d().IsLicenseValid() && tag != Defaults.Strings.Bv())
         {
             NavView.SelectedItem = ActivationItem;
             if (ContentFrame.CurrentSourcePageType != typeof(ActivationPage))
@@ -166,7 +166,7 @@ public sealed partial class ShellPage : Page
     private void RefreshLanguage()
     {
         ApplyLocalization();
-        ApplyActivationState(Bririmex.App.d().A());
+        ApplyActivationState(Bririmex.App.d().IsLicenseValid());
     }
 
     private async System.Threading.Tasks.Task CheckForUpdatesAsync()

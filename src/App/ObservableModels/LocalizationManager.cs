@@ -14,7 +14,7 @@ namespace App.ObservableModels
     /// </summary>
     public class LocalizationManager
     {
-        private ThemeMode currentLanguage = ThemeMode.a;
+        private ThemeMode currentLanguage = ThemeMode.English;
         private bool hasStoredPreference;
         private readonly Dictionary<string, string> uiStrings = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         private readonly Dictionary<string, string> localStrings = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
@@ -44,6 +44,8 @@ namespace App.ObservableModels
 
         public string this[string key] => Translate(key, null);
 
+        public void AddLanguageChanged(Action handler) => LanguageChanged += handler;
+
         public LocalizationManager()
         {
             LoadResources();
@@ -51,24 +53,24 @@ namespace App.ObservableModels
         }
 
         /// <summary>
-        /// With a, localStrings is searched first and then uiStrings. With b, uiStrings is searched
-        /// first and then localStrings. Any other value searches uiStrings only. A key found
+        /// With English, localStrings is searched first and then uiStrings. With Japanese, uiStrings
+        /// is searched first and then localStrings. Any other value searches uiStrings only. A key found
         /// nowhere returns fallback, or the key itself when fallback is null.
         /// </summary>
         public string Translate(string key, string fallback = null)
         {
-            var localDictionary = currentLanguage == ThemeMode.a ? localStrings : uiStrings;
+            var localDictionary = currentLanguage == ThemeMode.English ? localStrings : uiStrings;
             if (localDictionary.TryGetValue(key, out string localValue))
             {
                 return localValue;
             }
 
-            if (currentLanguage == ThemeMode.a && uiStrings.TryGetValue(key, out string uiValue))
+            if (currentLanguage == ThemeMode.English && uiStrings.TryGetValue(key, out string uiValue))
             {
                 return uiValue;
             }
 
-            if (currentLanguage == ThemeMode.b && localStrings.TryGetValue(key, out string localFallbackValue))
+            if (currentLanguage == ThemeMode.Japanese && localStrings.TryGetValue(key, out string localFallbackValue))
             {
                 return localFallbackValue;
             }
@@ -150,7 +152,7 @@ namespace App.ObservableModels
                     if (doc.RootElement.TryGetProperty(Defaults.Strings.JsonThemeKey(), out var themeElement))
                     {
                         // A non-string JSON value makes GetString throw. The outer catch then
-                        // falls back to a.
+                        // falls back to English.
                         if (Enum.TryParse(themeElement.GetString(), true, out ThemeMode stored))
                         {
                             currentLanguage = stored;
@@ -161,11 +163,11 @@ namespace App.ObservableModels
                 }
 
                 // hasStoredPreference stays false here, which lets a later remote fetch apply.
-                currentLanguage = ThemeMode.a;
+                currentLanguage = ThemeMode.English;
             }
             catch
             {
-                currentLanguage = ThemeMode.a;
+                currentLanguage = ThemeMode.English;
             }
         }
 
@@ -217,9 +219,9 @@ namespace App.ObservableModels
                 // A missing, null or blank value leaves the current selection untouched.
                 if (!string.IsNullOrWhiteSpace(remoteMode))
                 {
-                    // Only a case-insensitive match with ModeLight gives b. Every other non-blank
-                    // string gives a.
-                    ThemeMode resolved = remoteMode.Equals(Defaults.Strings.ModeLight(), StringComparison.OrdinalIgnoreCase) ? ThemeMode.b : ThemeMode.a;
+                    // Only a case-insensitive match with ModeLight gives Japanese. Every other non-blank
+                    // string gives English.
+                    ThemeMode resolved = remoteMode.Equals(Defaults.Strings.ModeLight(), StringComparison.OrdinalIgnoreCase) ? ThemeMode.Japanese : ThemeMode.English;
                     if (currentLanguage != resolved)
                     {
                         currentLanguage = resolved;

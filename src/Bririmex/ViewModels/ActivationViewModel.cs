@@ -6,6 +6,7 @@ using CommunityToolkit.Mvvm.Input;
 using Microsoft.UI.Dispatching;
 using Windows.ApplicationModel.DataTransfer;
 using Windows.System;
+using DispatcherQueue = Microsoft.UI.Dispatching.DispatcherQueue;
 
 namespace Bririmex.ViewModels;
 
@@ -54,28 +55,28 @@ public partial class ActivationViewModel : ObservableObject
     {
         accountService = isService;
         dispatcherQueue = dispatcher;
-        MachineId = accountService.C();
+        MachineId = accountService.GetMachineId();
 
         RefreshState();
 
-        if (!string.IsNullOrEmpty(accountService.D()))
+        if (!string.IsNullOrEmpty(accountService.GetStatusMessage()))
         {
-            StatusMessage = accountService.D();
+            StatusMessage = accountService.GetStatusMessage();
             HasMessage = true;
         }
 
-        // The two A overloads are picked by handler signature: bool for connectivity, string for
-        // status detail.
-        accountService.A(OnConnectivityChanged);
-        accountService.A(OnStatusDetailChanged);
+        // The bool event reports validity, the string event the licence type for the status
+        // detail.
+        accountService.LicenseChanged += OnConnectivityChanged;
+        accountService.LicenseInfoChanged += OnLicenseInfoChanged;
     }
 
     private void RefreshState()
     {
-        IsEnabled = accountService.A();
-        SupportCode = accountService.a();
-        LicenseStatus = accountService.f();
-        StatusDetail = accountService.c();
+        IsEnabled = accountService.IsLicenseValid();
+        SupportCode = accountService.GetLicenseKey();
+        LicenseStatus = accountService.GetLicenseMessage();
+        StatusDetail = accountService.GetTrialKey();
     }
 
     [RelayCommand]
@@ -98,7 +99,7 @@ public partial class ActivationViewModel : ObservableObject
 
         try
         {
-            (bool success, string message) = await accountService.C(ActivationCode);
+            (bool success, string message) = await accountService.ActivateAsync(ActivationCode);
 
             if (success)
             {
@@ -133,7 +134,7 @@ public partial class ActivationViewModel : ObservableObject
     private void Reset()
     {
         // The service reset comes first so RefreshState reads the values after it.
-        accountService.H();
+        accountService.ReactivateLicense();
         ActivationCode = string.Empty;
         HasMessage = false;
         IsActivated = false;
@@ -160,7 +161,7 @@ public partial class ActivationViewModel : ObservableObject
         {
             // A malformed address makes the Uri constructor throw; the catch swallows that and no
             // page opens.
-            await Launcher.LaunchUriAsync(new Uri(accountService.e()));
+            await Launcher.LaunchUriAsync(new Uri(accountService.GetKeyPageUrl()));
         }
         catch { }
     }
@@ -170,7 +171,7 @@ public partial class ActivationViewModel : ObservableObject
     {
         try
         {
-            await Launcher.LaunchUriAsync(new Uri(accountService.F()));
+            await Launcher.LaunchUriAsync(new Uri(accountService.GetTrialPageUrl()));
         }
         catch { }
     }
@@ -197,16 +198,16 @@ public partial class ActivationViewModel : ObservableObject
 
             // Only going offline with a non-empty message shows it; coming back online leaves any
             // shown message in place.
-            if (!isOnline && !string.IsNullOrEmpty(accountService.D()))
+            if (!isOnline && !string.IsNullOrEmpty(accountService.GetStatusMessage()))
             {
-                StatusMessage = accountService.D();
+                StatusMessage = accountService.GetStatusMessage();
                 HasMessage = true;
                 IsActivated = false;
             }
         });
     }
 
-    private void OnStatusDetailChanged(string content)
+    private void OnLicenseInfoChanged(string content)
     {
         dispatcherQueue.TryEnqueue(() =>
         {
