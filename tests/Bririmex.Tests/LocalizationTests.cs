@@ -8,12 +8,6 @@ namespace Bririmex.Tests;
 
 public class LocalizationTests
 {
-    static LocalizationTests()
-    {
-        // LocalApplicationData follows XDG_DATA_HOME here, so saved choices land in a test folder.
-        Environment.SetEnvironmentVariable("XDG_DATA_HOME", TestSupport.NewFolder());
-    }
-
     private static Dictionary<string, string> ShippedTable(string fileName)
     {
         var path = Path.Combine(AppContext.BaseDirectory, Defaults.Strings.LocalizationDirectoryName(), Defaults.Strings.UiDirectoryName(), fileName);

@@ -1,4 +1,7 @@
 using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+using App.ObservableModels;
 using Xunit;
 
 // The tests share process-wide state (environment variables, the stand-in server, static caches).
@@ -9,8 +12,38 @@ namespace Bririmex.Tests;
 internal static class TestSupport
 {
     /// <summary>
+    /// The version the stand-in server reports as the latest.
+    /// </summary>
+    public const string LatestVersion = "2.0.0";
+
+    private static readonly Lazy<string> Server = new Lazy<string>(() =>
+    {
+        var port = new TcpListener(IPAddress.Loopback, 0);
+        port.Start();
+        var address = $"http://127.0.0.1:{((IPEndPoint)port.LocalEndpoint).Port}/";
+        port.Stop();
+        ServerStandIn.Program.Start(address, LatestVersion);
+        return address;
+    });
+
+    /// <summary>
+    /// Starts the stand-in server (once) and points the program's setting at it.
+    /// </summary>
+    public static void UseServer()
+    {
+        Environment.SetEnvironmentVariable(AccountService.ServerAddressVariable, Server.Value);
+    }
+
+    /// <summary>
     /// A fresh folder under the system temp folder.
     /// </summary>
+    [System.Runtime.CompilerServices.ModuleInitializer]
+    internal static void UseTestDataFolder()
+    {
+        // LocalApplicationData follows XDG_DATA_HOME here, so saved choices land in a test folder.
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", NewFolder());
+    }
+
     public static string NewFolder()
     {
         var path = Path.Combine(Path.GetTempPath(), "bririmex-" + Guid.NewGuid().ToString("N"));
