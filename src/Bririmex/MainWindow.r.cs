@@ -67,12 +67,12 @@ public sealed partial class MainWindow : Window
         if (!d.DidPresenterChange) return;
         if (AppWindow.Presenter is OverlappedPresenter presenter && presenter.State == OverlappedPresenterState.Minimized)
         {
-            App.a()?.A(false);
+            App.a()?.SetNotificationsEnabled(false);
             MemoryTrimmer.QueueTrim();
         }
         else
         {
-            App.a()?.A(true);
+            App.a()?.SetNotificationsEnabled(true);
             ResetIdleTimer();
         }
     }

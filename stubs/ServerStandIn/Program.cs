@@ -1,6 +1,7 @@
 // Stand-in for the licence and update server, which is not part of this repository. It listens on
 // 127.0.0.1 only. The licence endpoints always refuse: activation answers success false with a
-// message naming the refused key, the check answers valid false. No key is ever accepted.
+// message naming the refused key, the check answers valid false. No key is ever accepted. The
+// update endpoint compares the version asked about with the latest version it was started with.
 using System.Net;
 using System.Text;
 using System.Text.Json;
@@ -59,6 +60,7 @@ public static class Program
         {
             "/api/activate" => new { success = false, message = $"The licence key '{request["key"]}' was refused.", nonce, issued_at = issuedAt },
             "/api/check" => new { success = true, valid = false, message = "This licence is not valid.", nonce, issued_at = issuedAt },
+            "/api/update" => UpdateReply(context.Request, latestVersion),
             _ => null
         };
         if (reply == null)
@@ -70,6 +72,22 @@ public static class Program
         var body = Encoding.UTF8.GetBytes(JsonSerializer.Serialize(reply));
         response.ContentType = "application/json";
         response.OutputStream.Write(body);
+    }
+
+    private static object UpdateReply(HttpListenerRequest request, string latestVersion)
+    {
+        var asked = request.QueryString["version"];
+        var hasUpdate = Version.TryParse(asked, out var current) && Version.Parse(latestVersion) > current;
+        return new
+        {
+            success = true,
+            hasUpdate,
+            clientVersion = asked,
+            latestVersion,
+            title = hasUpdate ? $"Version {latestVersion} is available" : "You have the latest version",
+            message = hasUpdate ? $"You are running {asked}." : string.Empty,
+            downloadUrl = $"{request.Url!.GetLeftPart(UriPartial.Authority)}/download/{latestVersion}"
+        };
     }
 
     private static JsonObject ReadRequest(HttpListenerRequest request)

@@ -18,13 +18,12 @@ internal static class TestSupport
 
     private static readonly Lazy<string> Server = new Lazy<string>(() =>
     {
-        var port = new TcpListener(IPAddress.Loopback, 0);
-        port.Start();
-        var address = $"http://127.0.0.1:{((IPEndPoint)port.LocalEndpoint).Port}/";
-        port.Stop();
+        var address = FreeAddress();
         ServerStandIn.Program.Start(address, LatestVersion);
         return address;
     });
+
+    public static string ServerAddress => Server.Value;
 
     /// <summary>
     /// Starts the stand-in server (once) and points the program's setting at it.
@@ -32,6 +31,15 @@ internal static class TestSupport
     public static void UseServer()
     {
         Environment.SetEnvironmentVariable(AccountService.ServerAddressVariable, Server.Value);
+    }
+
+    public static string FreeAddress()
+    {
+        var port = new TcpListener(IPAddress.Loopback, 0);
+        port.Start();
+        var address = $"http://127.0.0.1:{((IPEndPoint)port.LocalEndpoint).Port}/";
+        port.Stop();
+        return address;
     }
 
     /// <summary>

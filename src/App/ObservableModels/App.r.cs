@@ -173,7 +173,7 @@ public sealed partial class ShellPage : Page
     {
         try
         {
-            var result = await Bririmex.App.E().A();
+            var result = await Bririmex.App.E().CheckForUpdateAsync();
             // With no update the InfoBar stays closed and updateUrl keeps its previous value.
             if (result == null || !result.HasUpdate)
                 return;
