@@ -1,4 +1,6 @@
 using App.ObservableModels;
+using Bririmex.ViewModels;
+using Microsoft.UI.Dispatching;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Media;
 
@@ -13,6 +15,8 @@ public partial class App : Application
     private static CpuMonitor cpuMonitor;
     private static AccountService accountService;
     private static UpdateService updateService;
+    private static GamingModeService gamingMode;
+    private static GamingModeViewModel gamingModeViewModel;
     private Window window;
 
     public App()
@@ -22,11 +26,17 @@ public partial class App : Application
         cpuMonitor = new CpuMonitor();
         accountService = new AccountService();
         updateService = new UpdateService();
+        gamingMode = new GamingModeService(TweakCatalog.Create());
+        gamingModeViewModel = new GamingModeViewModel(gamingMode, localization, cpuMonitor, DispatcherQueue.GetForCurrentThread());
     }
 
     public static LocalizationManager A() => localization;
 
     public static CpuMonitor a() => cpuMonitor;
+
+    public static GamingModeService B() => gamingMode;
+
+    public static GamingModeViewModel C() => gamingModeViewModel;
 
     public static IAccountService d() => accountService;
 

@@ -79,7 +79,7 @@ public sealed partial class MainWindow : Window
 
     private async void AppWindow_Closing(AppWindow c, AppWindowClosingEventArgs d)
     {
-        if (App.B() != null && (App.B().A() == ServiceState.B || App.B().A() == ServiceState.a))
+        if (App.B() != null && (App.B().State == ServiceState.Active || App.B().State == ServiceState.Starting))
         {
             // Cancel must be set before the first await, because the handler returns to the caller
             // there. Destroy in finally closes the window even if the wait throws.
@@ -87,7 +87,7 @@ public sealed partial class MainWindow : Window
             try
             {
                 var dispatcher = DispatcherQueue.GetForCurrentThread();
-                await App.B().A(dispatcher);
+                await App.B().StopAsync(dispatcher);
             }
             catch { }
             finally

@@ -83,11 +83,11 @@ public sealed partial class ShellPage : Page
             // Pages are locked before the await, so none is reachable while it runs. The two
             // assignments after it happen only once it completes.
             ApplyActivationState(isActive);
-            if (!isActive && Bririmex.App.C().A)
+            if (!isActive && Bririmex.App.C().IsActive)
             {
-                await Bririmex.App.B().A(DispatcherQueue);
-                Bririmex.App.C().A = false;
-                Bririmex.App.C().B = Bririmex.App.A().Translate(Defaults.Strings.aIc());
+                await Bririmex.App.B().StopAsync(DispatcherQueue);
+                Bririmex.App.C().IsActive = false;
+                Bririmex.App.C().StatusText = Bririmex.App.A().Translate(Defaults.Strings.aIc());
             }
         });
     }

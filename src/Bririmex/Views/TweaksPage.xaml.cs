@@ -1,0 +1,14 @@
+using Bririmex.ViewModels;
+using Microsoft.UI.Xaml.Controls;
+
+namespace Bririmex.Views;
+
+public sealed partial class TweaksPage : Page
+{
+    public TweaksViewModel ViewModel { get; } = new TweaksViewModel(App.B().Catalog);
+
+    public TweaksPage()
+    {
+        InitializeComponent();
+    }
+}
