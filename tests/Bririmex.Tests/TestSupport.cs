@@ -50,6 +50,15 @@ internal static class TestSupport
     {
         // LocalApplicationData follows XDG_DATA_HOME here, so saved choices land in a test folder.
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", NewFolder());
+
+        // Every WinRT call (ApplicationData.Current in LocalizationManager) makes CsWinRT build a
+        // module object whose constructor fails here for want of the Windows COM DLL; its
+        // finalizer then calls that DLL on a later GC and ends the test host. Handing CsWinRT a
+        // module up front, never finalized, keeps it from building them. WinRT calls still throw.
+        var moduleType = typeof(WinRT.IObjectReference).Assembly.GetType("WinRT.WinRTModule");
+        var module = System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(moduleType);
+        GC.SuppressFinalize(module);
+        moduleType.GetField("_instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, module);
     }
 
     public static string NewFolder()
