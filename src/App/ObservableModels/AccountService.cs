@@ -135,7 +135,7 @@ public sealed class AccountService : IAccountService
     {
         LicenseStorage.ClearLicense();
         license = null;
-        SetState(false, licenseType);
+        SetState(false, string.Empty);
     }
 
     private void SetState(bool valid, string type)
