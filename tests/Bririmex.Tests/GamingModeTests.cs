@@ -44,6 +44,24 @@ public class GamingModeTests
     }
 
     [Fact]
+    public async Task Stopping_while_gaming_mode_starts_waits_for_the_start_then_restores()
+    {
+        // MainWindow's close handler stops gaming mode in this state too.
+        var (name, process) = TestSupport.StartUniqueProgram();
+        var close = new ProcessCloseAction(name, "Closed", "Enabled");
+        var service = new GamingModeService(new List<TweakEntry> { TweakCatalog.Entry(close) });
+
+        var starting = service.StartAsync();
+        Assert.Equal(ServiceState.Starting, service.State);
+        await service.StopAsync(null);
+
+        Assert.True(starting.IsCompleted);
+        Assert.True(process.HasExited);
+        Assert.Equal(ServiceState.Idle, service.State);
+        Assert.Equal(TweakState.WindowsClosed, close.GetState());
+    }
+
+    [Fact]
     public void Tweaks_tree_groups_items_by_category_then_kind()
     {
         var catalog = TweakCatalog.Create();

@@ -14,7 +14,7 @@ public class TweaksViewModel
     {
         foreach (var category in catalog.GroupBy(tweak => tweak.Item.Category))
         {
-            var group = new TweakGroupViewModel { IsUnlocked = true };
+            var group = new TweakGroupViewModel();
             group.SetGroupTitle(category.Key.ToString());
             foreach (var kind in category.GroupBy(tweak => tweak.Kind))
             {
