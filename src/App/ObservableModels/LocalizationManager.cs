@@ -121,7 +121,7 @@ namespace App.ObservableModels
 
         /// <summary>
         /// LocalSettings is tried first, then the JSON file. If neither holds a parsable value, the
-        /// result is a.
+        /// result is English.
         /// </summary>
         private void LoadPreference()
         {
