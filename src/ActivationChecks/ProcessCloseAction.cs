@@ -208,7 +208,13 @@ public sealed class ProcessCloseAction : ActionBase
 
             foreach (var processName in _processNames)
             {
-                if (Process.GetProcessesByName(processName).Length != 0)
+                var running = Process.GetProcessesByName(processName);
+                foreach (var process in running)
+                {
+                    process.Dispose();
+                }
+
+                if (running.Length != 0)
                 {
                     await BackendOps.StopProcessAsync(processName);
                 }
@@ -292,6 +298,7 @@ public sealed class ProcessCloseAction : ActionBase
         {
             _state = TweakState.ClosingWindows;
 
+            var failed = false;
             var shown = _snapshot.Entries.Where(entry => entry.HasVisibleWindow).ToList();
             foreach (var entry in shown)
             {
@@ -305,13 +312,15 @@ public sealed class ProcessCloseAction : ActionBase
                     await BackendOps.RunAsync(entry.ExecutablePath, null);
                     await Task.Delay(250, cancellationToken);
                 }
-                catch
+                catch (Exception ex) when (!cancellationToken.IsCancellationRequested)
                 {
+                    SetStatusText(ex.Message);
+                    failed = true;
                 }
             }
 
-            _state = TweakState.WindowsClosed;
-            return TweakOutcome.Success;
+            _state = failed ? TweakState.Failed : TweakState.WindowsClosed;
+            return failed ? TweakOutcome.Failed : TweakOutcome.Success;
         }
         catch (Exception ex)
         {
@@ -413,7 +422,13 @@ public sealed class ProcessCloseAction : ActionBase
 
         foreach (var processName in _processNames)
         {
-            if (Process.GetProcessesByName(processName).Length != 0)
+            var running = Process.GetProcessesByName(processName);
+            foreach (var process in running)
+            {
+                process.Dispose();
+            }
+
+            if (running.Length != 0)
             {
                 return false;
             }

@@ -118,7 +118,7 @@ namespace ActivationChecks
                     return TweakOutcome.Success;
                 }
                 bool ok;
-                if (_format == ValueFormat.DWord)
+                if (_format == ValueFormat.DWord && _snapshot.Payload is not string)
                 {
                     int number = Convert.ToInt32(_snapshot.Payload ?? (object)0);
                     ok = await BackendOps.SetDwordAsync(Hive(), _registryPath, _valueName, number);

@@ -77,5 +77,10 @@ public class GamingModeTests
         }
 
         Assert.Equal(catalog.Count, tree.Groups.SelectMany(group => group.GetSubGroups()).SelectMany(subGroup => subGroup.GetItems()).Count());
+
+        var item = catalog[0].Item;
+        Assert.Equal(Microsoft.UI.Xaml.Visibility.Collapsed, item.ItemVisibility);
+        item.IsHidden = false;
+        Assert.Equal(Microsoft.UI.Xaml.Visibility.Visible, item.ItemVisibility);
     }
 }

@@ -40,6 +40,6 @@ namespace Bririmex.ViewModels
         /// </summary>
         public bool HasSubtitle => !string.IsNullOrEmpty(this.Subtitle);
         public bool IsUnlocked => !this.IsLocked;
-        public Visibility ItemVisibility => !this.IsHidden ? Visibility.Collapsed : Visibility.Visible;
+        public Visibility ItemVisibility => this.IsHidden ? Visibility.Collapsed : Visibility.Visible;
     }
 }
