@@ -30,17 +30,17 @@ public partial class App : Application
         gamingModeViewModel = new GamingModeViewModel(gamingMode, localization, cpuMonitor, DispatcherQueue.GetForCurrentThread());
     }
 
-    public static LocalizationManager A() => localization;
+    public static LocalizationManager GetLocalization() => localization;
 
-    public static CpuMonitor a() => cpuMonitor;
+    public static CpuMonitor GetCpuMonitor() => cpuMonitor;
 
-    public static GamingModeService B() => gamingMode;
+    public static GamingModeService GetGamingMode() => gamingMode;
 
-    public static GamingModeViewModel C() => gamingModeViewModel;
+    public static GamingModeViewModel GetGamingModeViewModel() => gamingModeViewModel;
 
-    public static IAccountService d() => accountService;
+    public static IAccountService GetAccountService() => accountService;
 
-    public static UpdateService E() => updateService;
+    public static UpdateService GetUpdateService() => updateService;
 
     protected override void OnLaunched(LaunchActivatedEventArgs args)
     {

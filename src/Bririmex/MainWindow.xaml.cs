@@ -67,19 +67,19 @@ public sealed partial class MainWindow : Window
         if (!d.DidPresenterChange) return;
         if (AppWindow.Presenter is OverlappedPresenter presenter && presenter.State == OverlappedPresenterState.Minimized)
         {
-            App.a()?.SetNotificationsEnabled(false);
+            App.GetCpuMonitor()?.SetNotificationsEnabled(false);
             MemoryTrimmer.QueueTrim();
         }
         else
         {
-            App.a()?.SetNotificationsEnabled(true);
+            App.GetCpuMonitor()?.SetNotificationsEnabled(true);
             ResetIdleTimer();
         }
     }
 
     private async void AppWindow_Closing(AppWindow c, AppWindowClosingEventArgs d)
     {
-        if (App.B() != null && (App.B().State == ServiceState.Active || App.B().State == ServiceState.Starting))
+        if (App.GetGamingMode() != null && (App.GetGamingMode().State == ServiceState.Active || App.GetGamingMode().State == ServiceState.Starting))
         {
             // Cancel must be set before the first await, because the handler returns to the caller
             // there. Destroy in finally closes the window even if the wait throws.
@@ -87,7 +87,7 @@ public sealed partial class MainWindow : Window
             try
             {
                 var dispatcher = DispatcherQueue.GetForCurrentThread();
-                await App.B().StopAsync(dispatcher);
+                await App.GetGamingMode().StopAsync(dispatcher);
             }
             catch { }
             finally

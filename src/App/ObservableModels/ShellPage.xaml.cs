@@ -20,8 +20,8 @@ public sealed partial class ShellPage : Page
 
     private void NavView_Loaded(object sender, RoutedEventArgs e)
     {
-        var activation = Bririmex.App.d();
-        var localization = Bririmex.App.A();
+        var activation = Bririmex.App.GetAccountService();
+        var localization = Bririmex.App.GetLocalization();
         activation.LicenseChanged += isActive =>
         {
             OnActivationChanged(isActive);
@@ -56,7 +56,7 @@ public sealed partial class ShellPage : Page
 
     private void ApplyLocalization()
     {
-        var localization = Bririmex.App.A();
+        var localization = Bririmex.App.GetLocalization();
         GamingModeItem.Content = localization.Translate(Defaults.Strings.BR());
         TweaksItem.Content = localization.Translate(Defaults.Strings.Br());
         SettingsItem.Content = localization.Translate(Defaults.Strings.BS());
@@ -71,7 +71,7 @@ public sealed partial class ShellPage : Page
         // cannot replace the inactive text.
         DispatcherQueue.TryEnqueue(() =>
         {
-            if (Bririmex.App.d().IsLicenseValid())
+            if (Bririmex.App.GetAccountService().IsLicenseValid())
                 StatusText.Text = text;
         });
     }
@@ -83,11 +83,11 @@ public sealed partial class ShellPage : Page
             // Pages are locked before the await, so none is reachable while it runs. The two
             // assignments after it happen only once it completes.
             ApplyActivationState(isActive);
-            if (!isActive && Bririmex.App.C().IsActive)
+            if (!isActive && Bririmex.App.GetGamingModeViewModel().IsActive)
             {
-                await Bririmex.App.B().StopAsync(DispatcherQueue);
-                Bririmex.App.C().IsActive = false;
-                Bririmex.App.C().StatusText = Bririmex.App.A().Translate(Defaults.Strings.aIc());
+                await Bririmex.App.GetGamingMode().StopAsync(DispatcherQueue);
+                Bririmex.App.GetGamingModeViewModel().IsActive = false;
+                Bririmex.App.GetGamingModeViewModel().StatusText = Bririmex.App.GetLocalization().Translate(Defaults.Strings.aIc());
             }
         });
     }
@@ -100,7 +100,7 @@ public sealed partial class ShellPage : Page
         if (isActive)
         {
             GamingModeItem.IsEnabled = TweaksItem.IsEnabled = SettingsItem.IsEnabled = OtherItem.IsEnabled = true;
-            StatusText.Text = Bririmex.App.d().GetTrialKey();
+            StatusText.Text = Bririmex.App.GetAccountService().GetTrialKey();
             StatusText.Foreground = (Microsoft.UI.Xaml.Media.Brush)Microsoft.UI.Xaml.Application.Current.Resources[Defaults.Strings.BU()];
             // Only an empty frame is sent to the gaming page, so re-applying the state after a
             // language change keeps the current page.
@@ -113,7 +113,7 @@ public sealed partial class ShellPage : Page
         else
         {
             GamingModeItem.IsEnabled = TweaksItem.IsEnabled = SettingsItem.IsEnabled = OtherItem.IsEnabled = false;
-            StatusText.Text = Bririmex.App.A().Translate(Defaults.Strings.Bu());
+            StatusText.Text = Bririmex.App.GetLocalization().Translate(Defaults.Strings.Bu());
             StatusText.Foreground = (Microsoft.UI.Xaml.Media.Brush)Microsoft.UI.Xaml.Application.Current.Resources[Defaults.Strings.BV()];
             NavView.SelectedItem = ActivationItem;
             ContentFrame.Navigate(typeof(ActivationPage));
@@ -132,7 +132,7 @@ public sealed partial class ShellPage : Page
     {
         // Every tag except the activation tag is redirected to the activation page while locked.
         // The page check avoids a second navigation when it is already shown.
-        if (!Bririmex.App.d().IsLicenseValid() && tag != Defaults.Strings.Bv())
+        if (!Bririmex.App.GetAccountService().IsLicenseValid() && tag != Defaults.Strings.Bv())
         {
             NavView.SelectedItem = ActivationItem;
             if (ContentFrame.CurrentSourcePageType != typeof(ActivationPage))
@@ -166,14 +166,14 @@ public sealed partial class ShellPage : Page
     private void RefreshLanguage()
     {
         ApplyLocalization();
-        ApplyActivationState(Bririmex.App.d().IsLicenseValid());
+        ApplyActivationState(Bririmex.App.GetAccountService().IsLicenseValid());
     }
 
     private async System.Threading.Tasks.Task CheckForUpdatesAsync()
     {
         try
         {
-            var result = await Bririmex.App.E().CheckForUpdateAsync();
+            var result = await Bririmex.App.GetUpdateService().CheckForUpdateAsync();
             // With no update the InfoBar stays closed and updateUrl keeps its previous value.
             if (result == null || !result.HasUpdate)
                 return;

@@ -9,7 +9,7 @@ public sealed partial class ActivationPage : Page
 
     public ActivationPage()
     {
-        ViewModel = new ActivationViewModel(App.d(), DispatcherQueue);
+        ViewModel = new ActivationViewModel(App.GetAccountService(), DispatcherQueue);
         InitializeComponent();
     }
 }

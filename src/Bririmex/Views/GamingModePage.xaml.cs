@@ -5,7 +5,7 @@ namespace Bririmex.Views;
 
 public sealed partial class GamingModePage : Page
 {
-    public GamingModeViewModel ViewModel { get; } = App.C();
+    public GamingModeViewModel ViewModel { get; } = App.GetGamingModeViewModel();
 
     public GamingModePage()
     {

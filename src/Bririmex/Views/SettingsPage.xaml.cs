@@ -9,7 +9,7 @@ public sealed partial class SettingsPage : Page
 
     public SettingsPage()
     {
-        ViewModel = new SettingsViewModel(App.d(), App.A(), DispatcherQueue);
+        ViewModel = new SettingsViewModel(App.GetAccountService(), App.GetLocalization(), DispatcherQueue);
         InitializeComponent();
     }
 }

@@ -5,7 +5,7 @@ namespace Bririmex.Views;
 
 public sealed partial class TweaksPage : Page
 {
-    public TweaksViewModel ViewModel { get; } = new TweaksViewModel(App.B().Catalog);
+    public TweaksViewModel ViewModel { get; } = new TweaksViewModel(App.GetGamingMode().Catalog);
 
     public TweaksPage()
     {
