@@ -56,15 +56,15 @@ public sealed partial class MainWindow : Window
     /// <summary>
     /// Stopping means one trim per idle period; the next input restarts the timer.
     /// </summary>
-    private void IdleTimer_Tick(object s, object c) { idleTimer.Stop(); MemoryTrimmer.QueueTrim(); }
-    private void ContentFrame_PointerMoved(object c, PointerRoutedEventArgs d) => ResetIdleTimer();
-    private void ContentFrame_PointerPressed(object c, PointerRoutedEventArgs d) => ResetIdleTimer();
-    private void ContentFrame_KeyDown(object c, KeyRoutedEventArgs d) => ResetIdleTimer();
+    private void IdleTimer_Tick(object sender, object e) { idleTimer.Stop(); MemoryTrimmer.QueueTrim(); }
+    private void ContentFrame_PointerMoved(object sender, PointerRoutedEventArgs e) => ResetIdleTimer();
+    private void ContentFrame_PointerPressed(object sender, PointerRoutedEventArgs e) => ResetIdleTimer();
+    private void ContentFrame_KeyDown(object sender, KeyRoutedEventArgs e) => ResetIdleTimer();
 
-    private void AppWindow_Changed(AppWindow c, AppWindowChangedEventArgs d)
+    private void AppWindow_Changed(AppWindow sender, AppWindowChangedEventArgs args)
     {
         // Size and position changes are ignored; only minimize, restore and maximize matter.
-        if (!d.DidPresenterChange) return;
+        if (!args.DidPresenterChange) return;
         if (AppWindow.Presenter is OverlappedPresenter presenter && presenter.State == OverlappedPresenterState.Minimized)
         {
             App.GetCpuMonitor()?.SetNotificationsEnabled(false);
@@ -77,13 +77,13 @@ public sealed partial class MainWindow : Window
         }
     }
 
-    private async void AppWindow_Closing(AppWindow c, AppWindowClosingEventArgs d)
+    private async void AppWindow_Closing(AppWindow sender, AppWindowClosingEventArgs args)
     {
         if (App.GetGamingMode() != null && (App.GetGamingMode().State == ServiceState.Active || App.GetGamingMode().State == ServiceState.Starting))
         {
             // Cancel must be set before the first await, because the handler returns to the caller
             // there. Destroy in finally closes the window even if the wait throws.
-            d.Cancel = true;
+            args.Cancel = true;
             try
             {
                 var dispatcher = DispatcherQueue.GetForCurrentThread();
