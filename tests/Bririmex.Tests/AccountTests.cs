@@ -76,14 +76,14 @@ public class AccountTests
     {
         var localization = new LocalizationManager { Language = ThemeMode.English };
         var english = new SettingsViewModel(new AccountService(), localization, null);
-        Assert.Equal(0, english.ThemeIndex);
+        Assert.Equal(0, english.LanguageIndex);
         Assert.Equal(Defaults.Strings.ie(), english.AccountId);
         Assert.Equal(Defaults.Strings.@if(), english.AccountName);
         Assert.Equal(Defaults.Strings.ig(), english.VersionText);
         Assert.Equal(MachineFingerprint.GetFingerprint(), english.DeviceCode);
 
         var japanese = new SettingsViewModel(new AccountService(), new LocalizationManager { Language = ThemeMode.Japanese }, null);
-        Assert.Equal(1, japanese.ThemeIndex);
+        Assert.Equal(1, japanese.LanguageIndex);
         Assert.Equal(Defaults.Strings.iF(), japanese.AccountId);
         Assert.Equal(Defaults.Strings.iG(), japanese.AccountName);
         Assert.Equal(Defaults.Strings.iH(), japanese.DisplayName);

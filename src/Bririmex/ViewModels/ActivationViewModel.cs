@@ -51,9 +51,9 @@ public partial class ActivationViewModel : ObservableObject
     [ObservableProperty]
     public partial string StateLabel { get; set; } = Defaults.Strings.hq();
 
-    public ActivationViewModel(IAccountService isService, DispatcherQueue dispatcher)
+    public ActivationViewModel(IAccountService accountService, DispatcherQueue dispatcher)
     {
-        accountService = isService;
+        this.accountService = accountService;
         dispatcherQueue = dispatcher;
         MachineId = accountService.GetMachineId();
 
@@ -67,7 +67,7 @@ public partial class ActivationViewModel : ObservableObject
 
         // The bool event reports validity, the string event the licence type for the status
         // detail.
-        accountService.LicenseChanged += OnConnectivityChanged;
+        accountService.LicenseChanged += OnLicenseChanged;
         accountService.LicenseInfoChanged += OnLicenseInfoChanged;
     }
 
@@ -147,9 +147,9 @@ public partial class ActivationViewModel : ObservableObject
         // Clipboard errors are swallowed, and the copy then silently does nothing.
         try
         {
-            DataPackage isService = new();
-            isService.SetText(SupportCode);
-            Clipboard.SetContent(isService);
+            DataPackage package = new();
+            package.SetText(SupportCode);
+            Clipboard.SetContent(package);
         }
         catch { }
     }
@@ -181,14 +181,14 @@ public partial class ActivationViewModel : ObservableObject
     {
         try
         {
-            DataPackage isService = new();
-            isService.SetText(MachineId);
-            Clipboard.SetContent(isService);
+            DataPackage package = new();
+            package.SetText(MachineId);
+            Clipboard.SetContent(package);
         }
         catch { }
     }
 
-    private void OnConnectivityChanged(bool isOnline)
+    private void OnLicenseChanged(bool isValid)
     {
         // The callback may arrive off the UI thread, so the update is queued to the dispatcher; if
         // TryEnqueue returns false, the update is dropped.
@@ -196,9 +196,9 @@ public partial class ActivationViewModel : ObservableObject
         {
             RefreshState();
 
-            // Only going offline with a non-empty message shows it; coming back online leaves any
+            // Only losing the licence with a non-empty message shows it; becoming valid leaves any
             // shown message in place.
-            if (!isOnline && !string.IsNullOrEmpty(accountService.GetStatusMessage()))
+            if (!isValid && !string.IsNullOrEmpty(accountService.GetStatusMessage()))
             {
                 StatusMessage = accountService.GetStatusMessage();
                 HasMessage = true;

@@ -10,12 +10,12 @@ namespace Bririmex.ViewModels
 {
     public partial class SettingsViewModel : ObservableObject
     {
-        private readonly IAccountService _KeyService;
-        private readonly LocalizationManager _LanguageService;
+        private readonly IAccountService _accountService;
+        private readonly LocalizationManager _localization;
         private readonly Microsoft.UI.Dispatching.DispatcherQueue _dispatcherQueue;
 
         [ObservableProperty]
-        private int _themeIndex;
+        private int _languageIndex;
 
         [ObservableProperty]
         private bool _isSignedIn;
@@ -46,13 +46,13 @@ namespace Bririmex.ViewModels
         {
             // A malformed address or a failed launch is swallowed, so the command just ends
             // without any message.
-            try { await Windows.System.Launcher.LaunchUriAsync(new Uri(_KeyService.GetKeyPageUrl())); } catch { }
+            try { await Windows.System.Launcher.LaunchUriAsync(new Uri(_accountService.GetKeyPageUrl())); } catch { }
         }
 
         [RelayCommand]
         private async Task OpenPrivacy()
         {
-            try { await Windows.System.Launcher.LaunchUriAsync(new Uri(_KeyService.GetTrialPageUrl())); } catch { }
+            try { await Windows.System.Launcher.LaunchUriAsync(new Uri(_accountService.GetTrialPageUrl())); } catch { }
         }
 
         /// <summary>
@@ -65,111 +65,111 @@ namespace Bririmex.ViewModels
             package.SetText(DeviceCode);
             Clipboard.SetContent(package);
 
-            CopyStatus = _LanguageService.Translate(Defaults.Strings.adM());
+            CopyStatus = _localization.Translate(Defaults.Strings.adM());
             await Task.Delay(1500);
-            CopyStatus = _LanguageService.Translate(Defaults.Strings.GY());
+            CopyStatus = _localization.Translate(Defaults.Strings.GY());
         }
 
         [RelayCommand]
         private async Task CopyAccountId()
         {
             // Without a license key nothing is copied and the status text stays as it is.
-            if (string.IsNullOrEmpty(_KeyService.GetLicenseKey())) return;
+            if (string.IsNullOrEmpty(_accountService.GetLicenseKey())) return;
 
             var package = new DataPackage();
-            package.SetText(_KeyService.GetLicenseKey());
+            package.SetText(_accountService.GetLicenseKey());
             Clipboard.SetContent(package);
 
-            AccountCopyStatus = _LanguageService.Translate(Defaults.Strings.adM());
+            AccountCopyStatus = _localization.Translate(Defaults.Strings.adM());
             await Task.Delay(1500);
-            AccountCopyStatus = _LanguageService.Translate(Defaults.Strings.GY());
+            AccountCopyStatus = _localization.Translate(Defaults.Strings.GY());
         }
 
         [RelayCommand]
         private void Reset()
         {
-            _KeyService.ReactivateLicense();
+            _accountService.ReactivateLicense();
             LoadSettings();
         }
 
-        public SettingsViewModel(IAccountService keyService, LocalizationManager languageService, Microsoft.UI.Dispatching.DispatcherQueue dispatcherQueue)
+        public SettingsViewModel(IAccountService accountService, LocalizationManager localization, Microsoft.UI.Dispatching.DispatcherQueue dispatcherQueue)
         {
-            _KeyService = keyService;
-            _LanguageService = languageService;
+            _accountService = accountService;
+            _localization = localization;
             _dispatcherQueue = dispatcherQueue;
 
-            // Index 1 stands for Japanese and 0 for English. OnThemeIndexChanged maps it back the
+            // Index 1 stands for Japanese and 0 for English. OnLanguageIndexChanged maps it back the
             // same way.
-            ThemeIndex = _LanguageService.Language == ThemeMode.Japanese ? 1 : 0;
+            LanguageIndex = _localization.Language == ThemeMode.Japanese ? 1 : 0;
             DeviceCode = MachineFingerprint.GetFingerprint();
 
             LoadSettings();
 
             // These events can arrive off the UI thread, so each handler queues its work on the
             // dispatcher.
-            _KeyService.LicenseChanged += _OnLicenseChanged;
-            _KeyService.LicenseInfoChanged += _OnLicenseInfoChanged;
-            _LanguageService.AddLanguageChanged(_OnLanguageChanged);
+            _accountService.LicenseChanged += OnLicenseChanged;
+            _accountService.LicenseInfoChanged += OnLicenseInfoChanged;
+            _localization.AddLanguageChanged(OnLanguageChanged);
         }
 
         public void LoadSettings()
         {
-            IsSignedIn = _KeyService.IsLicenseValid();
+            IsSignedIn = _accountService.IsLicenseValid();
 
             // A valid license with an empty key falls through to the localized placeholder values.
-            if (IsSignedIn && !string.IsNullOrEmpty(_KeyService.GetLicenseKey()))
+            if (IsSignedIn && !string.IsNullOrEmpty(_accountService.GetLicenseKey()))
             {
-                AccountId = _KeyService.GetLicenseKey();
-                AccountName = _KeyService.GetLicenseMessage();
-                VersionText = _KeyService.GetTrialKey();
-                DisplayName = _KeyService.GetTrialKey();
+                AccountId = _accountService.GetLicenseKey();
+                AccountName = _accountService.GetLicenseMessage();
+                VersionText = _accountService.GetTrialKey();
+                DisplayName = _accountService.GetTrialKey();
                 return;
             }
 
             // Japanese takes the first set of placeholders and every other language takes the
             // second.
-            bool isTrial = _LanguageService.Language == ThemeMode.Japanese;
-            AccountId = isTrial ? Defaults.Strings.iF() : Defaults.Strings.ie();
-            AccountName = isTrial ? Defaults.Strings.iG() : Defaults.Strings.@if();
-            VersionText = isTrial ? Defaults.Strings.iH() : Defaults.Strings.ig();
-            DisplayName = isTrial ? Defaults.Strings.iH() : Defaults.Strings.ig();
+            bool isJapanese = _localization.Language == ThemeMode.Japanese;
+            AccountId = isJapanese ? Defaults.Strings.iF() : Defaults.Strings.ie();
+            AccountName = isJapanese ? Defaults.Strings.iG() : Defaults.Strings.@if();
+            VersionText = isJapanese ? Defaults.Strings.iH() : Defaults.Strings.ig();
+            DisplayName = isJapanese ? Defaults.Strings.iH() : Defaults.Strings.ig();
         }
 
-        partial void OnThemeIndexChanged(int value)
+        partial void OnLanguageIndexChanged(int value)
         {
             var selected = value == 1 ? ThemeMode.Japanese : ThemeMode.English;
             // The guard means seeding the index from the current language never sets it again, so
             // no extra language-changed reload is raised.
-            if (_LanguageService.Language != selected)
-                _LanguageService.Language = selected;
+            if (_localization.Language != selected)
+                _localization.Language = selected;
         }
 
         /// <summary>
         /// If TryEnqueue returns false, for example while the queue shuts down, this reload is
         /// skipped.
         /// </summary>
-        private void _OnLicenseChanged(bool isValid)
+        private void OnLicenseChanged(bool isValid)
             => _dispatcherQueue.TryEnqueue(LoadSettings);
 
-        private void _OnLicenseInfoChanged(string accountName)
+        private void OnLicenseInfoChanged(string licenseType)
             => _dispatcherQueue.TryEnqueue(() =>
             {
-                VersionText = accountName;
-                DisplayName = accountName;
+                VersionText = licenseType;
+                DisplayName = licenseType;
             });
 
-        private void _OnLanguageChanged()
+        private void OnLanguageChanged()
         {
-            _dispatcherQueue.TryEnqueue(_OnLanguageChangedCore);
+            _dispatcherQueue.TryEnqueue(OnLanguageChangedCore);
         }
 
-        private void _OnLanguageChangedCore()
+        private void OnLanguageChangedCore()
         {
             LoadSettings();
             // The idle texts are re-translated here, which also replaces any "copied" message
             // still showing.
-            CopyStatus = _LanguageService.Translate(Defaults.Strings.GY());
-            AccountCopyStatus = _LanguageService.Translate(Defaults.Strings.GY());
+            CopyStatus = _localization.Translate(Defaults.Strings.GY());
+            AccountCopyStatus = _localization.Translate(Defaults.Strings.GY());
         }
     }
 }
