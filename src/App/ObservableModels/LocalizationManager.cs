@@ -16,8 +16,8 @@ namespace App.ObservableModels
     {
         private ThemeMode currentLanguage = ThemeMode.English;
         private bool hasStoredPreference;
-        private readonly Dictionary<string, string> uiStrings = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-        private readonly Dictionary<string, string> localStrings = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        private readonly Dictionary<string, string> japaneseStrings = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        private readonly Dictionary<string, string> englishStrings = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
         public event Action LanguageChanged;
 
@@ -53,65 +53,66 @@ namespace App.ObservableModels
         }
 
         /// <summary>
-        /// With English, localStrings is searched first and then uiStrings. With Japanese, uiStrings
-        /// is searched first and then localStrings. Any other value searches uiStrings only. A key found
-        /// nowhere returns fallback, or the key itself when fallback is null.
+        /// With English, englishStrings is searched first and then japaneseStrings. With Japanese,
+        /// japaneseStrings is searched first and then englishStrings. Any other value searches
+        /// japaneseStrings only. A key found nowhere returns fallback, or the key itself when
+        /// fallback is null.
         /// </summary>
         public string Translate(string key, string fallback = null)
         {
-            var localDictionary = currentLanguage == ThemeMode.English ? localStrings : uiStrings;
-            if (localDictionary.TryGetValue(key, out string localValue))
+            var table = currentLanguage == ThemeMode.English ? englishStrings : japaneseStrings;
+            if (table.TryGetValue(key, out string value))
             {
-                return localValue;
+                return value;
             }
 
-            if (currentLanguage == ThemeMode.English && uiStrings.TryGetValue(key, out string uiValue))
+            if (currentLanguage == ThemeMode.English && japaneseStrings.TryGetValue(key, out string japaneseValue))
             {
-                return uiValue;
+                return japaneseValue;
             }
 
-            if (currentLanguage == ThemeMode.Japanese && localStrings.TryGetValue(key, out string localFallbackValue))
+            if (currentLanguage == ThemeMode.Japanese && englishStrings.TryGetValue(key, out string englishValue))
             {
-                return localFallbackValue;
+                return englishValue;
             }
 
             return fallback ?? key;
         }
 
         /// <summary>
-        /// Missing files leave a table empty. Any error is swallowed, so uiStrings may already be
-        /// filled when reading localStrings fails.
+        /// Missing files leave a table empty. Any error is swallowed, so japaneseStrings may already
+        /// be filled when reading englishStrings fails.
         /// </summary>
         private void LoadResources()
         {
             try
             {
                 string baseDir = AppDomain.CurrentDomain.BaseDirectory;
-                string uiPath = Path.Combine(baseDir, Defaults.Strings.LocalizationDirectoryName(), Defaults.Strings.UiDirectoryName(), Defaults.Strings.UiResourceFileName());
-                string localPath = Path.Combine(baseDir, Defaults.Strings.LocalizationDirectoryName(), Defaults.Strings.UiDirectoryName(), Defaults.Strings.LocalResourceFileName());
+                string japanesePath = Path.Combine(baseDir, Defaults.Strings.LocalizationDirectoryName(), Defaults.Strings.UiDirectoryName(), Defaults.Strings.UiResourceFileName());
+                string englishPath = Path.Combine(baseDir, Defaults.Strings.LocalizationDirectoryName(), Defaults.Strings.UiDirectoryName(), Defaults.Strings.LocalResourceFileName());
 
-                if (File.Exists(uiPath))
+                if (File.Exists(japanesePath))
                 {
-                    var dict = JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(uiPath));
+                    var dict = JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(japanesePath));
                     if (dict != null)
                     {
                         foreach (var kvp in dict)
                         {
                             // Keys that differ only in case collapse into one entry, and the last
                             // one read wins.
-                            uiStrings[kvp.Key] = kvp.Value;
+                            japaneseStrings[kvp.Key] = kvp.Value;
                         }
                     }
                 }
 
-                if (File.Exists(localPath))
+                if (File.Exists(englishPath))
                 {
-                    var dict = JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(localPath));
+                    var dict = JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(englishPath));
                     if (dict != null)
                     {
                         foreach (var kvp in dict)
                         {
-                            localStrings[kvp.Key] = kvp.Value;
+                            englishStrings[kvp.Key] = kvp.Value;
                         }
                     }
                 }
