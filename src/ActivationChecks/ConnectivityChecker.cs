@@ -149,7 +149,7 @@ public sealed class ConnectivityChecker : ActionBase
 
     public Task<bool> ConfirmConnectionAsync(CancellationToken cancellationToken = default) => Task.FromResult(true);
 
-    public async Task<TweakOutcome> ReportResultsAsync(CancellationToken cancellationToken = default)
+    public async Task<TweakOutcome> RevertAsync(CancellationToken cancellationToken = default)
     {
         // With nothing recorded there is nothing to restore. No command runs.
         if (summary is null || summary.Accounts.Count == 0)

@@ -32,7 +32,7 @@ namespace ActivationChecks
         }
         public string Key => _key;
         public string Label => _name;
-        public string Tag => _description;
+        public string Description => _description;
         public AccessMode Kind => AccessMode.Service;
         public TweakCategory Mode => _category;
         public TweakState State => _state;
@@ -70,7 +70,7 @@ namespace ActivationChecks
                 }
                 _state = TweakState.Applying;
                 // _probe is not refreshed after the stop, so it still shows the service as
-                // running, which lets ValidateAsync start it again.
+                // running, which lets RevertAsync start it again.
                 if (await BackendOps.StopServiceAsync(_serviceName))
                 {
                     _state = TweakState.Applied;
@@ -92,7 +92,7 @@ namespace ActivationChecks
         {
             return Task.Run(Check, cancellationToken);
         }
-        public async Task<TweakOutcome> ValidateAsync(CancellationToken cancellationToken = default)
+        public async Task<TweakOutcome> RevertAsync(CancellationToken cancellationToken = default)
         {
             // Restarts only when the last probe saw the service existing and running. A service
             // that was already stopped stays stopped.

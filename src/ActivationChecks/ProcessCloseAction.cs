@@ -117,7 +117,7 @@ public sealed class ProcessCloseAction : ActionBase
     /// <summary>
     /// Records which of the watched programs are running and whether they show a window.
     /// </summary>
-    public Task<ActivationRecord> RunCloseAsync(CancellationToken cancellationToken = default)
+    public Task<ActivationRecord> CaptureSnapshotAsync(CancellationToken cancellationToken = default)
     {
         return Task.Run(CaptureSnapshot, cancellationToken);
     }
@@ -138,7 +138,7 @@ public sealed class ProcessCloseAction : ActionBase
 
         if (Result == null)
         {
-            await RunCloseAsync(cancellationToken);
+            await CaptureSnapshotAsync(cancellationToken);
         }
 
         var anyRunning = false;
@@ -284,9 +284,9 @@ public sealed class ProcessCloseAction : ActionBase
     }
 
     /// <summary>
-    /// Handles each recorded program that showed a window, skipping excluded ones.
+    /// Starts again each recorded program that showed a window, skipping excluded ones.
     /// </summary>
-    public async Task<TweakOutcome> WaitForWindowsClosedAsync(CancellationToken cancellationToken = default)
+    public async Task<TweakOutcome> ReopenProgramsAsync(CancellationToken cancellationToken = default)
     {
         if (_snapshot == null || !_snapshot.IsRunning)
         {
@@ -404,7 +404,7 @@ public sealed class ProcessCloseAction : ActionBase
         var record = new ActivationRecord();
         record.IsActive = snapshot.IsRunning;
         record.Value = snapshot;
-        record.Snapshot = JsonSerializer.Serialize(snapshot, (JsonSerializerOptions)null);
+        record.Snapshot = JsonSerializer.Serialize(snapshot);
         record.CheckedAt = DateTimeOffset.UtcNow;
         record.Key = GetActionId();
         Result = record;

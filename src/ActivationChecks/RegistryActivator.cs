@@ -35,9 +35,9 @@ namespace ActivationChecks
             _format = format;
             _category = category;
         }
-        public string Name => _id;
+        public string Id => _id;
         public string Label => _name;
-        public string Tag => _description;
+        public string Description => _description;
         public AccessMode Kind => AccessMode.Registry;
         public TweakCategory Mode => _category;
         public TweakState State => _state;
@@ -53,7 +53,7 @@ namespace ActivationChecks
             try
             {
                 // The snapshot is taken only when no record exists yet. A later call therefore
-                // keeps the original value for ValidateAsync instead of the applied one.
+                // keeps the original value for RevertAsync instead of the applied one.
                 if (LastRecord == null)
                 {
                     await ReadRecordAsync(cancellationToken);
@@ -97,7 +97,7 @@ namespace ActivationChecks
         }
         public Task<bool> CheckAsync(CancellationToken cancellationToken = default) =>
             Task.Run(Check, cancellationToken);
-        public async Task<TweakOutcome> ValidateAsync(CancellationToken cancellationToken = default)
+        public async Task<TweakOutcome> RevertAsync(CancellationToken cancellationToken = default)
         {
             // Without a snapshot nothing is known about the original value, so the registry is not
             // touched.
@@ -120,7 +120,7 @@ namespace ActivationChecks
                 bool ok;
                 if (_format == ValueFormat.DWord && _snapshot.Payload is not string)
                 {
-                    int number = Convert.ToInt32(_snapshot.Payload ?? (object)0);
+                    int number = Convert.ToInt32(_snapshot.Payload ?? 0);
                     ok = await BackendOps.SetDwordAsync(Hive(), _registryPath, _valueName, number);
                 }
                 else
@@ -174,7 +174,7 @@ namespace ActivationChecks
             // The snapshot text is the JSON form of the holder, including its format.
             record.Snapshot = JsonSerializer.Serialize(holder);
             record.CheckedAt = DateTimeOffset.UtcNow;
-            record.Key = Name;
+            record.Key = Id;
             LastRecord = record;
             return LastRecord;
         }

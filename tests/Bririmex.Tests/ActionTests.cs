@@ -43,9 +43,9 @@ public class ActionTests
     public async Task ProcessCloseAction_restores_nothing_when_nothing_was_running()
     {
         var action = new ProcessCloseAction("brx" + Guid.NewGuid().ToString("N")[..8], "Absent", "Not running");
-        await action.RunCloseAsync();
+        await action.CaptureSnapshotAsync();
 
-        Assert.Equal(TweakOutcome.Skipped, await action.WaitForWindowsClosedAsync());
+        Assert.Equal(TweakOutcome.Skipped, await action.ReopenProgramsAsync());
         Assert.Equal(TweakState.WindowsClosed, action.GetState());
     }
 
@@ -60,7 +60,7 @@ public class ActionTests
         Assert.Null(activator.ResultValue);
         Assert.False(activator.LastRecord.IsActive);
         Assert.True(await activator.CheckAsync());
-        Assert.Equal(TweakOutcome.NoChange, await activator.ValidateAsync());
+        Assert.Equal(TweakOutcome.NoChange, await activator.RevertAsync());
         Assert.Equal(TweakState.NotApplied, activator.State);
     }
 
@@ -97,7 +97,7 @@ public class ActionTests
     {
         var checker = new ConnectivityChecker();
 
-        Assert.Equal(TweakOutcome.NoChange, await checker.ReportResultsAsync());
+        Assert.Equal(TweakOutcome.NoChange, await checker.RevertAsync());
         Assert.Equal(TweakState.NotApplied, checker.GetStatus());
     }
 

@@ -76,16 +76,16 @@ public sealed class GamingModeService
             switch (tweak.Action)
             {
                 case ProcessCloseAction close:
-                    await (undo ? close.WaitForWindowsClosedAsync() : close.CloseAsync());
+                    await (undo ? close.ReopenProgramsAsync() : close.CloseAsync());
                     break;
                 case ProcessActivator service:
-                    await (undo ? service.ValidateAsync() : service.ActivateAsync());
+                    await (undo ? service.RevertAsync() : service.ActivateAsync());
                     break;
                 case RegistryActivator registry:
-                    await (undo ? registry.ValidateAsync() : registry.ActivateAsync());
+                    await (undo ? registry.RevertAsync() : registry.ActivateAsync());
                     break;
                 case ConnectivityChecker dns:
-                    await (undo ? dns.ReportResultsAsync() : dns.MeasureLatencyAsync());
+                    await (undo ? dns.RevertAsync() : dns.MeasureLatencyAsync());
                     break;
                 case Connectivity.ProcessProbe probe when !undo:
                     await (await probe.IsSupportedAsync() ? probe.ProbeAsync() : probe.ProbeFallbackAsync());

@@ -47,10 +47,10 @@ public static class TweakCatalog
         new TweakEntry(action, action.GetResultKind(), action.GetActionId(), action.GetDisplayName(), action.GetSummary(), action.GetCloseMode());
 
     public static TweakEntry Entry(ProcessActivator action) =>
-        new TweakEntry(action, action.Kind, action.Key, action.Label, action.Tag, action.Mode);
+        new TweakEntry(action, action.Kind, action.Key, action.Label, action.Description, action.Mode);
 
     public static TweakEntry Entry(RegistryActivator action) =>
-        new TweakEntry(action, action.Kind, action.Name, action.Label, action.Tag, action.Mode);
+        new TweakEntry(action, action.Kind, action.Id, action.Label, action.Description, action.Mode);
 
     public static TweakEntry Entry(ConnectivityChecker action) =>
         new TweakEntry(action, action.GetProbeKind(), action.GetAgentName(), action.GetAgentName(), action.GetTargetHost(), action.GetProbeMode());
