@@ -42,9 +42,9 @@ public sealed class ConnectivityChecker : ActionBase
     private static ConnectionSettings CreateTarget(string name, string primary, string secondary)
     {
         var target = new ConnectionSettings();
-        target.Address = name;
-        target.UserName = primary;
-        target.Password = secondary;
+        target.Name = name;
+        target.PrimaryServer = primary;
+        target.SecondaryServer = secondary;
         return target;
     }
 
@@ -78,7 +78,7 @@ public sealed class ConnectivityChecker : ActionBase
 
                     try
                     {
-                        var reply = ping.Send(target.UserName, 400);
+                        var reply = ping.Send(target.PrimaryServer, 400);
                         if (reply.Status == IPStatus.Success)
                         {
                             total += reply.RoundtripTime;
@@ -92,23 +92,23 @@ public sealed class ConnectivityChecker : ActionBase
 
                 // This is the integer mean of successful replies only. For example, 21 ms and 24
                 // ms give 45 / 2 = 22. A target with no reply gets the 9999 sentinel.
-                target.TimeoutMs = replies > 0 ? total / replies : 9999;
+                target.LatencyMs = replies > 0 ? total / replies : 9999;
             }
 
             // Unanswered targets score 9999, so the under-9000 filter drops them. If none
             // answered, the first listed target is used even though it never replied.
-            var best = targets.OrderBy(candidate => candidate.TimeoutMs).FirstOrDefault(candidate => candidate.TimeoutMs < 9000) ?? targets[0];
+            var best = targets.OrderBy(candidate => candidate.LatencyMs).FirstOrDefault(candidate => candidate.LatencyMs < 9000) ?? targets[0];
             // A missing or zero current latency becomes 9999, so any answering target counts as
             // faster.
-            var current = summary?.SizeBytes > 0 ? summary.SizeBytes : 9999L;
-            var isFaster = best.TimeoutMs < current;
+            var current = summary?.LatencyMs > 0 ? summary.LatencyMs : 9999L;
+            var isFaster = best.LatencyMs < current;
 
             // The best target's name and time are stored before the switch decision, so they are
             // kept even when nothing changes.
             if (summary is not null)
             {
-                summary.Description = best.Address;
-                summary.Revision = best.TimeoutMs;
+                summary.FastestName = best.Name;
+                summary.FastestLatencyMs = best.LatencyMs;
             }
 
             // When the setup is pinned or not slower, adapters are left unchanged. Only the
@@ -122,12 +122,12 @@ public sealed class ConnectivityChecker : ActionBase
                 return TweakOutcome.Success;
             }
 
-            if (summary?.Accounts is not null)
+            if (summary?.Adapters is not null)
             {
-                foreach (var account in summary.Accounts)
+                foreach (var adapter in summary.Adapters)
                 {
-                    var primaryCommand = $"{Defaults.Strings.aiK()}{account.Name}{Defaults.Strings.aik()}{best.UserName}{Defaults.Strings.aiL()}";
-                    var secondaryCommand = $"{Defaults.Strings.ail()}{account.Name}{Defaults.Strings.aeg()}{best.Password}{Defaults.Strings.aiM()}";
+                    var primaryCommand = $"{Defaults.Strings.aiK()}{adapter.Name}{Defaults.Strings.aik()}{best.PrimaryServer}{Defaults.Strings.aiL()}";
+                    var secondaryCommand = $"{Defaults.Strings.ail()}{adapter.Name}{Defaults.Strings.aeg()}{best.SecondaryServer}{Defaults.Strings.aiM()}";
                     await BackendOps.RunCommandAsync(primaryCommand, 6000);
                     await BackendOps.RunCommandAsync(secondaryCommand, 6000);
                 }
@@ -135,7 +135,7 @@ public sealed class ConnectivityChecker : ActionBase
 
             await BackendOps.RunCommandAsync(Defaults.Strings.aiJ(), 6000);
 
-            Payload = $"{best.Address}{Defaults.Strings.IR()}{best.TimeoutMs}{Defaults.Strings.aim()}";
+            Payload = $"{best.Name}{Defaults.Strings.IR()}{best.LatencyMs}{Defaults.Strings.aim()}";
             state = TweakState.Applied;
             return TweakOutcome.Success;
         }
@@ -152,7 +152,7 @@ public sealed class ConnectivityChecker : ActionBase
     public async Task<TweakOutcome> RevertAsync(CancellationToken cancellationToken = default)
     {
         // With nothing recorded there is nothing to restore. No command runs.
-        if (summary is null || summary.Accounts.Count == 0)
+        if (summary is null || summary.Adapters.Count == 0)
         {
             state = TweakState.NotApplied;
             return TweakOutcome.NoChange;
@@ -161,30 +161,30 @@ public sealed class ConnectivityChecker : ActionBase
         try
         {
             state = TweakState.Reverting;
-            foreach (var account in summary.Accounts)
+            foreach (var adapter in summary.Adapters)
             {
                 // An adapter that was automatic is restored to automatic, and its listed servers
                 // are ignored.
-                if (account.IsActive)
+                if (adapter.IsDhcp)
                 {
-                    await BackendOps.RunCommandAsync(string.Concat(Defaults.Strings.aiK(), account.Name, Defaults.Strings.aiN()), 6000);
+                    await BackendOps.RunCommandAsync(string.Concat(Defaults.Strings.aiK(), adapter.Name, Defaults.Strings.aiN()), 6000);
                     continue;
                 }
 
                 // A static adapter with no recorded servers is left untouched.
-                if (account.Tags.Count == 0)
+                if (adapter.DnsServers.Count == 0)
                 {
                     continue;
                 }
 
-                var first = account.Tags[0];
-                await BackendOps.RunCommandAsync(string.Concat(Defaults.Strings.aiK(), account.Name, Defaults.Strings.aik(), first), 6000);
-                for (var index = 1; index < account.Tags.Count; index++)
+                var first = adapter.DnsServers[0];
+                await BackendOps.RunCommandAsync(string.Concat(Defaults.Strings.aiK(), adapter.Name, Defaults.Strings.aik(), first), 6000);
+                for (var index = 1; index < adapter.DnsServers.Count; index++)
                 {
                     // Server positions are 1-based, and the first server was already set above.
                     // Index 1 is therefore written as position 2.
                     var position = index + 1;
-                    await BackendOps.RunCommandAsync($"{Defaults.Strings.ail()}{account.Name}{Defaults.Strings.aeg()}{account.Tags[index]}{Defaults.Strings.ain()}{position}", 6000);
+                    await BackendOps.RunCommandAsync($"{Defaults.Strings.ail()}{adapter.Name}{Defaults.Strings.aeg()}{adapter.DnsServers[index]}{Defaults.Strings.ain()}{position}", 6000);
                 }
             }
 
@@ -220,11 +220,11 @@ public sealed class ConnectivityChecker : ActionBase
                 var isDhcp = properties.GetIPv4Properties()?.IsDhcpEnabled ?? true;
                 servers.AddRange(dnsServers);
 
-                var account = new UserAccount();
-                account.Name = nic.Name;
-                account.IsActive = isDhcp;
-                account.Tags = dnsServers;
-                workspace.Accounts.Add(account);
+                var adapter = new UserAccount();
+                adapter.Name = nic.Name;
+                adapter.IsDhcp = isDhcp;
+                adapter.DnsServers = dnsServers;
+                workspace.Adapters.Add(adapter);
             }
 
             // Servers from all adapters are pooled. The first matching branch wins, so earlier
@@ -293,7 +293,7 @@ public sealed class ConnectivityChecker : ActionBase
 
             // When no probe answered, the current setup is assumed to take 39 ms. A target must
             // then average under 39 ms to trigger a switch.
-            workspace.SizeBytes = latency > 0 ? latency : 39L;
+            workspace.LatencyMs = latency > 0 ? latency : 39L;
         }
         catch
         {
@@ -303,7 +303,7 @@ public sealed class ConnectivityChecker : ActionBase
         summary = workspace;
         var record = new ActivationRecord();
         // This is true only when at least one active wired or wireless adapter was captured.
-        record.IsActive = workspace.Accounts.Count > 0;
+        record.IsActive = workspace.Adapters.Count > 0;
         record.Value = workspace;
         record.Snapshot = JsonSerializer.Serialize(workspace);
         record.CheckedAt = DateTimeOffset.UtcNow;

@@ -151,7 +151,7 @@ namespace ActivationChecks
         private ActivationRecord Query()
         {
             var holder = new StateHolder();
-            holder.Current = _format;
+            holder.Format = _format;
             try
             {
                 using var hive = Hive();

@@ -87,8 +87,8 @@ public class ActionTests
         Assert.Equal(TweakState.Applied, checker.GetStatus());
         Assert.Equal(Defaults.Strings.hv() + Defaults.Strings.aij(), checker.Payload);
         Assert.True(checker.Summary.IsLocked);
-        Assert.Equal(Defaults.Strings.hw(), checker.Summary.Description);
-        Assert.Equal(9999L, checker.Summary.Revision);
+        Assert.Equal(Defaults.Strings.hw(), checker.Summary.FastestName);
+        Assert.Equal(9999L, checker.Summary.FastestLatencyMs);
         Assert.Equal(Defaults.Strings.VB(), checker.Snapshot.Key);
     }
 

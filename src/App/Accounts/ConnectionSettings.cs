@@ -1,67 +1,67 @@
 namespace App.Accounts;
 
 /// <summary>
-/// Plain holder whose setters store values as given, with no check on address format, credentials
-/// or timeout range.
+/// Plain holder whose setters store values as given, with no check on server address format or
+/// latency range.
 /// </summary>
 public sealed class ConnectionSettings
 {
-    public string Address
+    public string Name
     {
         get
         {
-            return this.address;
+            return this.name;
         }
         set
         {
-            this.address = value;
+            this.name = value;
         }
     }
 
-    public string UserName
+    public string PrimaryServer
     {
         get
         {
-            return this.userName;
+            return this.primaryServer;
         }
         set
         {
-            this.userName = value;
+            this.primaryServer = value;
         }
     }
 
-    public string Password
+    public string SecondaryServer
     {
         get
         {
-            return this.password;
+            return this.secondaryServer;
         }
         set
         {
-            this.password = value;
+            this.secondaryServer = value;
         }
     }
 
-    public long TimeoutMs
+    public long LatencyMs
     {
         get
         {
-            return this.timeoutMs;
+            return this.latencyMs;
         }
         set
         {
-            this.timeoutMs = value;
+            this.latencyMs = value;
         }
     }
 
-    private string address = Defaults.Strings.Bq();
+    private string name = Defaults.Strings.Bq();
 
-    private string userName = Defaults.Strings.Bq();
+    private string primaryServer = Defaults.Strings.Bq();
 
-    private string password = Defaults.Strings.Bq();
+    private string secondaryServer = Defaults.Strings.Bq();
 
     /// <summary>
     /// The default is 9999 milliseconds, just under ten seconds.
     /// </summary>
-    private long timeoutMs = 9999L;
+    private long latencyMs = 9999L;
 }

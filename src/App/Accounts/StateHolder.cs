@@ -7,7 +7,7 @@ public sealed class StateHolder
 {
     public bool IsActive { get; set; }
 
-    public ValueFormat Current { get; set; }
+    public ValueFormat Format { get; set; }
 
     /// <summary>
     /// Untyped; readers must cast to the stored type.

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 namespace App.Accounts;
 
 /// <summary>
-/// A new account starts active with an empty tag list.
+/// A new account starts as DHCP with an empty server list.
 /// </summary>
 public sealed class UserAccount
 {
@@ -19,35 +19,35 @@ public sealed class UserAccount
         }
     }
 
-    public bool IsActive
+    public bool IsDhcp
     {
         get
         {
-            return this.isActive;
+            return this.isDhcp;
         }
         set
         {
-            this.isActive = value;
+            this.isDhcp = value;
         }
     }
 
-    public List<string> Tags
+    public List<string> DnsServers
     {
         get
         {
-            return this.tags;
+            return this.dnsServers;
         }
         // Stores the given list reference itself, so later edits to that list show up in this
-        // account's tags.
+        // account's servers.
         set
         {
-            this.tags = value;
+            this.dnsServers = value;
         }
     }
 
     private string name = Defaults.Strings.Bq();
 
-    private bool isActive = true;
+    private bool isDhcp = true;
 
-    private List<string> tags = new List<string>();
+    private List<string> dnsServers = new List<string>();
 }

@@ -3,21 +3,21 @@ using System.Collections.Generic;
 namespace App.Accounts;
 
 /// <summary>
-/// Size, lock state and revision start at zero or false; the name default comes from hv(), unlike
+/// Latencies and lock state start at zero or false; the name default comes from hv(), unlike
 /// the other string fields.
 /// </summary>
 public sealed class Workspace
 {
-    public List<UserAccount> Accounts
+    public List<UserAccount> Adapters
     {
         get
         {
-            return this.accounts;
+            return this.adapters;
         }
         // Stores the caller's list reference, so the caller and the workspace share one list.
         set
         {
-            this.accounts = value;
+            this.adapters = value;
         }
     }
 
@@ -33,15 +33,15 @@ public sealed class Workspace
         }
     }
 
-    public long SizeBytes
+    public long LatencyMs
     {
         get
         {
-            return this.sizeBytes;
+            return this.latencyMs;
         }
         set
         {
-            this.sizeBytes = value;
+            this.latencyMs = value;
         }
     }
 
@@ -57,42 +57,42 @@ public sealed class Workspace
         }
     }
 
-    public string Description
+    public string FastestName
     {
         get
         {
-            return this.description;
+            return this.fastestName;
         }
         set
         {
-            this.description = value;
+            this.fastestName = value;
         }
     }
 
     /// <summary>
-    /// Setting other properties leaves Revision unchanged; only this setter changes it.
+    /// Setting other properties leaves FastestLatencyMs unchanged; only this setter changes it.
     /// </summary>
-    public long Revision
+    public long FastestLatencyMs
     {
         get
         {
-            return this.revision;
+            return this.fastestLatencyMs;
         }
         set
         {
-            this.revision = value;
+            this.fastestLatencyMs = value;
         }
     }
 
-    private List<UserAccount> accounts = new List<UserAccount>();
+    private List<UserAccount> adapters = new List<UserAccount>();
 
     private string name = Defaults.Strings.hv();
 
-    private long sizeBytes;
+    private long latencyMs;
 
     private bool isLocked;
 
-    private string description = Defaults.Strings.Bq();
+    private string fastestName = Defaults.Strings.Bq();
 
-    private long revision;
+    private long fastestLatencyMs;
 }
