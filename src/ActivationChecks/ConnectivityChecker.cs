@@ -25,8 +25,8 @@ public sealed class ConnectivityChecker : ActionBase
     private string statusLabel = Defaults.Strings.Bq();
     public Workspace? Summary => summary;
 
-    public AccessMode GetProbeKind() => AccessMode.Network;
-    public TweakCategory GetProbeMode() => TweakCategory.Network;
+    public AccessMode GetKind() => AccessMode.Network;
+    public TweakCategory GetCategory() => TweakCategory.Network;
     public TweakState GetStatus() => state;
     public object? Payload { get; private set; }
     public string GetStatusLabel() => statusLabel;

@@ -34,7 +34,7 @@ namespace ActivationChecks
         public string Label => _name;
         public string Description => _description;
         public AccessMode Kind => AccessMode.Service;
-        public TweakCategory Mode => _category;
+        public TweakCategory Category => _category;
         public TweakState State => _state;
         public string StatusMessage { get; private set; } = Defaults.Strings.Bq();
         public ActivationRecord? LastRecord { get; private set; }

@@ -78,12 +78,12 @@ public sealed class ProcessCloseAction : ActionBase
         return _summary;
     }
 
-    public AccessMode GetResultKind()
+    public AccessMode GetKind()
     {
         return AccessMode.Standard;
     }
 
-    public TweakCategory GetCloseMode()
+    public TweakCategory GetCategory()
     {
         return _category;
     }

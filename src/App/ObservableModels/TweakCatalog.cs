@@ -44,16 +44,16 @@ public static class TweakCatalog
     };
 
     public static TweakEntry Entry(ProcessCloseAction action) =>
-        new TweakEntry(action, action.GetResultKind(), action.GetActionId(), action.GetDisplayName(), action.GetSummary(), action.GetCloseMode());
+        new TweakEntry(action, action.GetKind(), action.GetActionId(), action.GetDisplayName(), action.GetSummary(), action.GetCategory());
 
     public static TweakEntry Entry(ProcessActivator action) =>
-        new TweakEntry(action, action.Kind, action.Key, action.Label, action.Description, action.Mode);
+        new TweakEntry(action, action.Kind, action.Key, action.Label, action.Description, action.Category);
 
     public static TweakEntry Entry(RegistryActivator action) =>
-        new TweakEntry(action, action.Kind, action.Id, action.Label, action.Description, action.Mode);
+        new TweakEntry(action, action.Kind, action.Id, action.Label, action.Description, action.Category);
 
     public static TweakEntry Entry(ConnectivityChecker action) =>
-        new TweakEntry(action, action.GetProbeKind(), action.GetAgentName(), action.GetAgentName(), action.GetTargetHost(), action.GetProbeMode());
+        new TweakEntry(action, action.GetKind(), action.GetAgentName(), action.GetAgentName(), action.GetTargetHost(), action.GetCategory());
 
     public static TweakEntry Entry(Connectivity.ProcessProbe action) =>
         new TweakEntry(action, action.GetMode(), action.GetDisplayName(), action.GetDisplayName(), action.GetDescription(), action.GetLevel());
